@@ -1,0 +1,8 @@
+using UI;
+using valdetix;
+
+namespace Common.Social {
+	public class FacebookBinding
+	{
+	}
+}

@@ -1,0 +1,10 @@
+namespace Common
+{
+	public class StoreKitTransaction
+	{
+		public string productIdentifier {
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using valdetix;
+
+namespace Oblanix.Common
+{
+	public class Utils : MonoBehaviourExtend
+	{
+        public static Collider[] Intersections(Vector3 position, float radius)
+        {
+            return Physics.OverlapSphere(position, radius);
+        }
+        
+        public static Collider[] Intersections(Vector3 position)
+        {
+            // A tiny radius makes the overlap test approximate a point query at the given
+            // position.
+            float _SphereSize = 0.0001f;
+            return Intersections(position, _SphereSize);
+        }
+	}
+}

@@ -1,0 +1,21 @@
+using valdetix;
+using UnityEngine;
+
+namespace Playground
+{
+    public class RainParticles : MonoBehaviourExtend
+    {
+        private float _startingTime;
+
+        private void Start() => this._startingTime = Time.timeSinceLevelLoad;
+
+        private void Update()
+        {
+            // Level time follows Time.timeScale, so the object is removed once more than two
+            // scaled seconds have passed since Start.
+            if ((double) Time.timeSinceLevelLoad - (double) this._startingTime <= 2.0)
+                return;
+            Destroy(this.gameObject);
+        }
+    }
+}
