@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UI;
 using Common;
 using Audio;
-using Common.Utils;
 using Oblanix.Entities.Characters;
 using Social.FB;
 

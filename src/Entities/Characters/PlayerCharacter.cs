@@ -23,13 +23,13 @@ namespace Entities.Characters
 		protected override void AddMessages()
 		{
 			base.AddMessages();
-			MessengerGlobal<int>.AddListener(MsgEvents.NEW_RECORD_ACHIEVED, NewRecordAchieved);
+			MessengerGlobal<int>.AddListener(Common.MsgEvents.NEW_RECORD_ACHIEVED, NewRecordAchieved);
 		}
 		
 		protected override void RemoveMessages()
 		{
 			base.RemoveMessages();
-			MessengerGlobal<int>.RemoveListener(MsgEvents.NEW_RECORD_ACHIEVED, NewRecordAchieved);
+			MessengerGlobal<int>.RemoveListener(Common.MsgEvents.NEW_RECORD_ACHIEVED, NewRecordAchieved);
 		}
 		
 		protected override IEnumerator DeathCoroutine(int deathType, ColliderData colliderData, Vector3 characterPosition)

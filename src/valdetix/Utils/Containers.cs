@@ -5,6 +5,11 @@ namespace valdetix.Utils
 {
     public partial class Containers
     {
+        public static int Length<T>(T array) where T : IList
+        {
+            return array.Count;
+        }
+
         /// <summary>
         /// Returns default(TRetVal) when Length reports zero. An element of another type throws on
         /// the cast.

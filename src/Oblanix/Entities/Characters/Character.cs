@@ -738,7 +738,7 @@ namespace Oblanix.Entities.Characters
         private void ChangeCharacterModel(string modelName) {
             // A dead figure restarts the scene, and the model is still swapped afterwards.
             if(IsDead) {
-                Sys.Singleton<GameSingleton>.Instance.RestartScene();
+                valdetix.Sys.Singleton<GameSingleton>.Instance.RestartScene();
             }
 
             if(modelName != _characterObj.name) {
@@ -912,7 +912,7 @@ namespace Oblanix.Entities.Characters
             // A spare token turns death into a zombie teleport; the figure is marked dead only
             // until the replacement character is created, so the normal death broadcasts and
             // OnDeathEnd never run on this path.
-            if(Sys.Singleton<GameSingleton>.Instance.UseZombieToken()) {
+            if(valdetix.Sys.Singleton<GameSingleton>.Instance.UseZombieToken()) {
                 if(deathType == DeathType.FLOOR_MISSING) {
 
                     // _fallDownCoroutine is assigned before the sequence starts so that touch
@@ -1097,6 +1097,10 @@ namespace Oblanix.Entities.Characters
         public enum TeleportType {
             NORMAL = 0,
             ZOMBIE = 1
+        }
+
+        public enum TeleportAction {
+            TELEPORT_TO_NEXT_START_CUBE = 0
         }
     }
 }

@@ -1,6 +1,5 @@
 using Common;
 using valdetix.Sys;
-using valdetix.Unity.GameCamera.Effects;
 using Oblanix.Playground.Cubes;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using Common;
 using valdetix.Sys;
-using valdetix.Unity.GameCamera.Effects;
 using Oblanix.Entities.Characters;
 using Oblanix.Playground.Segments;
 using UnityEngine;
