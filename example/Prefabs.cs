@@ -258,7 +258,7 @@ namespace Example
         {
             var s = new SegmentMaker("Main_Movable", 10);
             s.Row(2, ".C.C....C.").Row(0, "SSSSSSSSSS");
-            s.Mover<MovableCube>("Movable", new Vector3(0, 1, 6), new Vector3(0, 3, 6), "_duration", 0.8f, "_waitingTime", 0.6f);
+            s.Mover<MovableCube>("Movable", new Vector3(0, 1, 6), new Vector3(0, 4, 6), "_duration", 0.8f, "_waitingTime", 1f);
             return s.Done();
         }
 
