@@ -22,8 +22,8 @@ namespace Example
             }
             if (library)
             {
-                Console.Error.WriteLine("the library example is not written yet");
-                return 1;
+                Console.Write(Library.LibraryExample.Run());
+                return 0;
             }
             var game = new GameHost(seed, prefs);
             string line;

@@ -261,6 +261,7 @@ namespace valdetix.TouchManager
         /// </summary>
         private void HighlightEnabled(bool enabled)
         {
+            _highlightEnabled = enabled;
             if (_highlightObj != null) _highlightObj.SetActive(enabled);
 
             OnHighlightEnabled(enabled);
