@@ -41,12 +41,16 @@ namespace UnityEngine
 
         internal static bool CreatingAssets { get { return AssetDepth > 0; } }
 
-        internal static IEnumerable<GameObject> SceneObjects() { return _objects.Where(o => !o._destroyed).ToArray(); }
+        static GameObject[] _snapshot;
+
+        // Destroyed objects leave the list at once; the snapshot lasts until the scene changes.
+        internal static GameObject[] SceneObjects() { return _snapshot ?? (_snapshot = _objects.ToArray()); }
 
         internal static void Register(GameObject go)
         {
             if (go._isAsset) return;
             _objects.Add(go);
+            _snapshot = null;
             if (_batchDepth > 0) _batch.Add(go);
         }
 
@@ -175,6 +179,7 @@ namespace UnityEngine
                     foreach (Component c in g._components) Forget(c);
                     g._destroyed = true;
                     _objects.Remove(g);
+                    _snapshot = null;
                 }
                 Transform t = go.transform;
                 if (t._parent != null) t._parent._children.Remove(t);
@@ -302,6 +307,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in SceneObjects().Where(o => o.transform._parent == null).ToArray()) DestroyNow(go);
             _objects.Clear();
+            _snapshot = null;
             _behaviours.Clear();
             _hot.Clear();
             _pendingDestroy.Clear();

@@ -113,9 +113,11 @@ namespace UnityEngine
 
         internal static void UpdateAll(float deltaTime)
         {
+            var playing = new List<Animator>();
             foreach (GameObject go in World.SceneObjects())
-                foreach (Animator a in go._components.OfType<Animator>().ToArray())
-                    if (a.isActiveAndEnabled) a.Advance(deltaTime);
+                foreach (Component c in go._components)
+                    if (c is Animator a && a._playing != null && a.isActiveAndEnabled) playing.Add(a);
+            foreach (Animator a in playing) a.Advance(deltaTime);
         }
     }
 }

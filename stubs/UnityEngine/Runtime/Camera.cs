@@ -19,12 +19,15 @@ namespace UnityEngine
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
 
+        static Camera _main;
+
         // The enabled camera tagged MainCamera.
         public static Camera main
         {
             get
             {
-                return World.SceneObjects().Where(go => go.tag == "MainCamera" && go.activeInHierarchy)
+                if (_main != null && _main.isActiveAndEnabled && _main.CompareTag("MainCamera")) return _main;
+                return _main = World.SceneObjects().Where(go => go.tag == "MainCamera" && go.activeInHierarchy)
                     .Select(go => go.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
             }
         }

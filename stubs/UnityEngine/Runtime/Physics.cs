@@ -180,14 +180,13 @@ namespace UnityEngine
         }
 
         // Faces that only touch do not overlap.
-        static bool Overlap(Collider a, Collider b)
+        static bool Overlap(Collider a, Collider b, Bounds ba, Bounds bb)
         {
             const float eps = 1e-4f;
             if (a is SphereCollider sa && b is SphereCollider sb)
                 return Vector3.Distance(sa.WorldCenter, sb.WorldCenter) < sa.WorldRadius + sb.WorldRadius - eps;
-            if (a is SphereCollider s) return Math.Sqrt(b.SqrDistance(s.WorldCenter)) < s.WorldRadius - eps;
-            if (b is SphereCollider s2) return Math.Sqrt(a.SqrDistance(s2.WorldCenter)) < s2.WorldRadius - eps;
-            Bounds ba = a.bounds, bb = b.bounds;
+            if (a is SphereCollider s) return Math.Sqrt(bb.SqrDistance(s.WorldCenter)) < s.WorldRadius - eps;
+            if (b is SphereCollider s2) return Math.Sqrt(ba.SqrDistance(s2.WorldCenter)) < s2.WorldRadius - eps;
             for (int i = 0; i < 3; i++)
                 if (ba.max[i] - bb.min[i] <= eps || bb.max[i] - ba.min[i] <= eps) return false;
             return true;
@@ -197,17 +196,24 @@ namespace UnityEngine
         // trigger, start to overlap.
         internal static void Simulate()
         {
-            List<Collider> all = Colliders();
+            // Swept along the axis where the colliders spread most, so that only neighbours meet.
+            Collider[] all = Colliders().ToArray();
+            Bounds[] bounds = all.Select(c => c.bounds).ToArray();
+            float spreadX = bounds.Length == 0 ? 0 : bounds.Max(b => b.center.x) - bounds.Min(b => b.center.x);
+            float spreadZ = bounds.Length == 0 ? 0 : bounds.Max(b => b.center.z) - bounds.Min(b => b.center.z);
+            int axis = spreadX > spreadZ ? 0 : 2;
+            int[] order = Enumerable.Range(0, all.Length).OrderBy(i => bounds[i].min[axis]).ToArray();
+            all = order.Select(i => all[i]).ToArray();
+            bounds = order.Select(i => bounds[i]).ToArray();
             var now = new HashSet<(Collider, Collider)>();
             var entered = new List<(Collider, Collider)>();
-            for (int i = 0; i < all.Count; i++)
+            for (int i = 0; i < all.Length; i++)
             {
-                Bounds bi = all[i].bounds;
-                for (int j = i + 1; j < all.Count; j++)
+                for (int j = i + 1; j < all.Length && bounds[j].min[axis] <= bounds[i].max[axis]; j++)
                 {
                     if (!all[i].m_IsTrigger && !all[j].m_IsTrigger) continue;
-                    if (!bi.Intersects(all[j].bounds) || !Overlap(all[i], all[j])) continue;
-                    var pair = (all[i], all[j]);
+                    if (!bounds[i].Intersects(bounds[j]) || !Overlap(all[i], all[j], bounds[i], bounds[j])) continue;
+                    var pair = all[i].GetInstanceID() < all[j].GetInstanceID() ? (all[i], all[j]) : (all[j], all[i]);
                     now.Add(pair);
                     if (!_touching.Contains(pair)) entered.Add(pair);
                 }
