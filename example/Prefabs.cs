@@ -62,7 +62,7 @@ namespace Example
                 Host.RegisterPrefab("Prefabs/Entities/ZombieTokenUIMovable", movable);
 
                 GameObject rainHolder = Node("RainPrefab");
-                RainCube drop = Mover<RainCube>("Rain", rainHolder, Vector3.zero, new Vector3(0, -6, 0));
+                RainCube drop = Mover<RainCube>("Rain", rainHolder, new[] { Vector3.zero, new Vector3(0, -20, 0) });
                 drop.Create(rainHolder, null);
                 Host.RegisterPrefab("Prefabs/Playground/Cubes/Rain", drop.gameObject);
 
@@ -152,10 +152,12 @@ namespace Example
             readonly List<Cube> _cubes = new List<Cube>();
             Cube _start, _end;
 
+            // Zombie tokens come only on the main segments, once the player has learnt the moves.
             public SegmentMaker(string name, int length)
             {
                 Root = Node(name);
                 Script = Node("Segment", Root.transform, new Vector3(0, 0, length / 2f)).AddComponent<Playground.Segments.Segment>();
+                Set(Script, "_zombieTokenEnabled", name.StartsWith("Main_"));
             }
 
             // One row of the side view at height y: S static, V volatile, C coin, anything else empty.
@@ -168,7 +170,7 @@ namespace Example
                         : cells[z] == 'C' ? Block<Coin>("Coin", y, z)
                         : null;
                     if (cube == null) continue;
-                    if (cube is Coin) Set(cube, "_existencePercentage", 80f);
+                    if (cube is Coin) Set(cube, "_existencePercentage", 70f);
                     if (y == 0 && z == 0) _start = cube;
                     if (!(cube is Coin)) _end = _end == null || cube.transform.localPosition.z >= _end.transform.localPosition.z ? cube : _end;
                 }
@@ -184,9 +186,9 @@ namespace Example
                 return cube;
             }
 
-            public T Mover<T>(string name, Vector3 start, Vector3 end, params object[] fields) where T : MovableCube
+            public T Mover<T>(string name, Vector3[] path, params object[] fields) where T : MovableCube
             {
-                T cube = Prefabs.Mover<T>(name, Root, start, end, fields);
+                T cube = Prefabs.Mover<T>(name, Root, path, fields);
                 _cubes.Add(cube);
                 return cube;
             }
@@ -202,12 +204,13 @@ namespace Example
             }
         }
 
-        // A moving cube: the root with its Start piece, which moves, and the End marker.
-        static T Mover<T>(string name, GameObject segment, Vector3 start, Vector3 end, params object[] fields) where T : MovableCube
+        // A moving cube: the root with its Start piece, which moves, then the Middle markers and
+        // the End marker of its path.
+        static T Mover<T>(string name, GameObject segment, Vector3[] path, params object[] fields) where T : MovableCube
         {
-            GameObject root = Node(name, segment.transform, start);
+            GameObject root = Node(name, segment.transform, path[0]);
             GameObject startPiece = Node("Start", root.transform);
-            Node("End", root.transform, end - start);
+            for (int i = 1; i < path.Length; i++) Node(i < path.Length - 1 ? "Middle" : "End", root.transform, path[i] - path[0]);
             T cube = root.AddComponent<T>();
             Set(cube, "_cubeRenderer", Look(startPiece, null));
             Set(cube, fields);
@@ -235,7 +238,7 @@ namespace Example
         {
             var s = new SegmentMaker("Medium_Lift", 11);
             s.Row(2, ".C......C..").Row(0, "SSS...SSSSS");
-            s.Mover<LiftCube>("Lift", new Vector3(0, 0, 3), new Vector3(0, 0, 5), "_duration", 1.2f);
+            s.Mover<LiftCube>("Lift", new[] { new Vector3(0, 0, 3), new Vector3(0, 0, 4), new Vector3(0, 0, 5) }, "_duration", 0.6f);
             return s.Done();
         }
 
@@ -250,7 +253,7 @@ namespace Example
         {
             var s = new SegmentMaker("Main_Rain", 10);
             s.Row(2, ".C.C...C..").Row(0, "SSSSSSSSSS");
-            s.Mover<RainCube>("Rain", new Vector3(0, 6, 5), new Vector3(0, 0, 5), "_duration", 1f, "_nextCubeTime", 2.5f);
+            s.Mover<RainCube>("Rain", new[] { new Vector3(0, 6, 5), new Vector3(0, -14, 5) }, "_duration", 3f, "_nextCubeTime", 2.5f);
             return s.Done();
         }
 
@@ -258,7 +261,8 @@ namespace Example
         {
             var s = new SegmentMaker("Main_Movable", 10);
             s.Row(2, ".C.C....C.").Row(0, "SSSSSSSSSS");
-            s.Mover<MovableCube>("Movable", new Vector3(0, 1, 6), new Vector3(0, 4, 6), "_duration", 0.8f, "_waitingTime", 1f);
+            s.Mover<MovableCube>("Movable", new[] { new Vector3(0, 1, 6), new Vector3(0, 4, 6) }, "_duration", 0.8f, "_waitingTime", 1f,
+                "_startingDelay", new MovableCube.StartingDelay { Min = 0.5f, Max = 0.5f });
             return s.Done();
         }
 

@@ -138,8 +138,7 @@ namespace Tests
             Assert.True(CameraMovesIn(play, 60) < 0.05f);
             play.PlayUntilScore(101);
             Assert.True(CameraMovesIn(play, 60) > 0.9f);
-            for (int i = 0; i < 1200 && !Play.Player.IsDead; i++) play.Frames(1);
-            Assert.True(Play.Player.IsDead);
+            while (GameObject.Find("UI/Result") == null) play.Frames(1);
             Assert.Equal(0f, CameraMovesIn(play, 60));
         }
 

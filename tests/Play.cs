@@ -24,10 +24,13 @@ namespace Tests
             Game = new GameHost(seed, PrefsFile);
         }
 
-        // Launched and past the splash, in game with the touch-to-start button up.
-        public static Play Launched(int seed = 1)
+        // Launched and past the splash, in game with the touch-to-start button up; the settings
+        // file may hold what an earlier run saved, as key and number pairs.
+        public static Play Launched(int seed = 1, params object[] saved)
         {
-            var play = new Play(seed);
+            string file = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllLines(file, Enumerable.Range(0, saved.Length / 2).Select(i => saved[2 * i] + "\tint\t" + saved[2 * i + 1]));
+            var play = new Play(seed, file);
             play.Run("wait 2");
             return play;
         }
@@ -52,13 +55,28 @@ namespace Tests
 
         public static int Score { get { return GameSingleton.Instance.ActualScore; } }
 
+        public static int Coins { get { return PlayerPrefs.GetInt("APPSTOREKIT_PLAYERPREFS_COINS"); } }
+
+        public string Text(string path)
+        {
+            string line = Screen().Split('\n').FirstOrDefault(l => l.StartsWith("text " + path + ": "));
+            return line == null ? null : line.Substring(line.IndexOf(": ") + 2);
+        }
+
         public static T Find<T>(string path) where T : Component { return GameObject.Find(path).GetComponent<T>(); }
 
         public static bool Idle(Character c) { return Host.Get<bool>(c, "_isInIdle") && !c.TeleportInProgress; }
 
+        int _frames;
+
+        // A test that waits for what never comes fails after ten minutes of game time.
         public void Frames(int count)
         {
-            for (int i = 0; i < count && !Game.Ended; i++) Game.Wait(Host.FrameTime);
+            for (int i = 0; i < count && !Game.Ended; i++)
+            {
+                if (++_frames > 36000) throw new TimeoutException("the game ran for ten minutes");
+                Game.Wait(Host.FrameTime);
+            }
         }
 
         public void UntilIdle()
@@ -109,6 +127,42 @@ namespace Tests
             }
             return true;
         }
+
+        // The cube a tap now lands on, or null where the floor ahead is missing.
+        public static Cube FloorAhead()
+        {
+            Transform t = Player.transform;
+            foreach (string feller in new[] { "Straight", "1stUnder", "2ndUnder" })
+            {
+                ColliderData floor = Physics.OverlapSphere(t.Find(feller).position, 0.0001f).Select(c => c.GetComponent<ColliderData>()).FirstOrDefault(d => d != null);
+                if (floor != null) return floor.Cube;
+            }
+            return null;
+        }
+
+        static bool CrusherAhead()
+        {
+            Vector3 body = Player.transform.Find("1stUnder").position + Vector3.up;
+            return Physics.OverlapSphere(body, 0.1f).Any(c => c.GetComponent<ColliderData>() != null && c.GetComponent<ColliderData>().Cube.CubeType == Cube.Type.MOVABLE);
+        }
+
+        // Plays on until a tap can go where that death waits, then taps and waits for the end.
+        void DieWhere(Func<bool> deadly)
+        {
+            for (int frame = 0; frame < 36000 && !Player.IsDead; frame++)
+            {
+                if (Idle(Player) && deadly()) Run("tap");
+                else if (Idle(Player) && SafeToHop()) Hop();
+                else Frames(1);
+            }
+            Run("wait 6");
+        }
+
+        // A tap where the floor ahead is missing: a gap while the lift is away, or off the lift.
+        public void DieInAGap() { DieWhere(() => FloorAhead() == null); }
+
+        // A tap into the cell where the crusher rests at the bottom of its way.
+        public void DieOnACrusher() { DieWhere(CrusherAhead); }
 
         // Hops as a careful player does until the score reaches that count: waiting for a lift, a
         // drop to pass or a crusher to rise.

@@ -152,7 +152,8 @@ namespace Oblanix.Playground.Cubes
 			gameObject.transform.position = start.transform.position;
 			start.transform.localPosition = Vector3.zero;
 
-			// Reparent the markers back to the root so they stay put while the root travels.
+			// Reparent the markers back to the root; they travel with it, so the legs measure them
+			// from StartPosition.
 			for(int i = 0; i < childs.Count; i++)
 			{
 				childs[i].transform.parent = gameObject.transform;
@@ -285,7 +286,7 @@ namespace Oblanix.Playground.Cubes
 			}
 			else
 			{
-				targetPosition = _positionsObjects[_positionIndex].transform.position;
+				targetPosition = StartPosition + (_positionsObjects[_positionIndex].transform.position - transform.position);
 			}
 
 			// Verify if all the loops are done

@@ -172,12 +172,12 @@ namespace Oblanix.Playground.Segments
 							zombieTokenScript.SegmentObj = gameObject;
 							zombieTokenScript.SegmentScript = this;
 							
-							// The token is added before the coin is removed and destroyed, so the
+							// The token is added before the coin is destroyed and removed, so the
 							// list always holds the playable piece.
 							AddCube(zombieTokenScript);
-							RemoveCube(_collidersData[i].Cube);
-
 							Destroy(_collidersData[i].Cube.gameObject);
+
+							RemoveCube(_collidersData[i].Cube);
 
 							GameSingleton.Instance.IgnoreZombieToken = 3;
 
