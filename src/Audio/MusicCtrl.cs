@@ -164,9 +164,6 @@ namespace Audio {
             while (_audioSource.volume > 0.05f)
                 yield return null;
             
-            // _actualClip was set by CharacterStart; this overwrites it with the zombie clip even
-            // when the normal one was chosen.
-            _actualClip = _soundClipZombie;
             Play();
             
             _expectedVolume = actualVolume;

@@ -116,7 +116,9 @@ namespace Common
 		}
 		
 		public void RestorePurchases()
-		{						
+		{
+			RestorePurchasesInProgress = true;
+			RequestProductData(true);
 		}
 		
 		public void RequestProductData(bool forced)
@@ -219,6 +221,9 @@ namespace Common
 		{
 			_requestProductDataInProgress = false;
 			this.ProductListRequestFailedMsg = msg;
+			
+			if(RestorePurchasesInProgress)
+				RestoreTransactionsFailed(msg);
 		}
 		
 		private void QueryInventorySucceededEvent(List<GooglePurchase> purchasesList, List<GoogleSkuInfo> skuInfoList)
@@ -258,12 +263,18 @@ namespace Common
 				
 				ProductListRecieved(productList);		
 			}
+			
+			if(RestorePurchasesInProgress)
+				RestoreTransactionsFinished();
 		}
 		
 		private void QueryInventoryFailedEvent(string msg)
 		{
 			_requestProductDataInProgress = false;
 			this.ProductListRequestFailedMsg = msg;
+			
+			if(RestorePurchasesInProgress)
+				RestoreTransactionsFailed(msg);
 		}
 		
 		private void PurchaseSucceededEvent(GooglePurchase purchase)

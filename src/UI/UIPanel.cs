@@ -153,9 +153,7 @@ namespace UI
         {
             PanelType type = StringToPanelType(panelType);
 
-            // This broadcast uses the signature <PanelType, bool, UIPanel>, which is not the
-            // <PanelType, bool, PanelType> signature UICtrl listens for.
-            MessengerGlobal<UIPanel.PanelType, bool, UIPanel>.Broadcast("UI_SHOW_PANEL", type, true, this);
+            MessengerGlobal<UIPanel.PanelType, bool, UIPanel.PanelType>.Broadcast("UI_SHOW_PANEL", type, true, Type);
         }
 
         public void AnimationEventOnHideEnd()
