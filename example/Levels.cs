@@ -22,6 +22,10 @@ namespace Example
         public const int Splash = 0;
         public const int InGame = 1;
 
+        // Behind the track, its pieces chained along the way the track starts.
+        public static readonly Vector3 BackgroundPlace = new Vector3(-14f, 0f, 0f);
+        public static readonly Quaternion BackgroundTurn = Quaternion.Euler(0f, -90f, 0f);
+
         public static void Register()
         {
             Prefabs.MakeAll();
@@ -98,8 +102,8 @@ namespace Example
                 "_renderer", themed, "_camera", camera,
                 "_zombieTheme", Themes.Zombie(), "_themes", Themes.All(), "_characters", new List<ColorsManager.CharacterColors>());
 
-            GameObject background = Node("Background", null, new Vector3(-14f, 0f, 0f));
-            background.transform.rotation = Quaternion.Euler(0f, -90f, 0f);
+            GameObject background = Node("Background", null, BackgroundPlace);
+            background.transform.rotation = BackgroundTurn;
             background.AddComponent<BgCtrl>();
             Add<BgSegmentsGenerator>(Node("Pieces", background), "_availableSegments", new List<BgSegment>(Prefabs.Background));
 

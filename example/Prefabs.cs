@@ -266,10 +266,12 @@ namespace Example
             return s.Done();
         }
 
-        // A background piece along its own X axis, with the trigger that asks for the next one.
+        // A background piece along its own X axis, with the trigger that asks for the next one. It
+        // stands where the level's background lies, since the first piece stays where its prefab stands.
         static BgSegment BackgroundPiece(string name, int count)
         {
-            GameObject root = Node(name);
+            GameObject root = Node(name, null, Levels.BackgroundPlace);
+            root.transform.rotation = Levels.BackgroundTurn;
             for (int i = 0; i < count; i++) Look(Node(name, root.transform, new Vector3(-8 + 16f * i / count, 2 + i % 2, 0)), Materials["Background"]);
             return Add<BgSegment>(root,
                 "_startObj", Node("Start", root.transform, new Vector3(-10, 0, 0)),

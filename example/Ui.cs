@@ -146,8 +146,8 @@ namespace Example
             GameObject record = Node("NewRecord", go);
             Text recordScore = Txt(record, "Score", "0");
             Text reward = Txt(record, "Reward", "");
-            Button share = Btn(go, "Share", result.ProcessFBRewardButton);
-            Button shareRecord = Btn(go, "ShareRecord", result.ProcessFBShareNewRecordButton);
+            Button share = Btn(normal, "Share", result.ProcessFBRewardButton);
+            Button shareRecord = Btn(record, "ShareRecord", result.ProcessFBShareNewRecordButton);
             Button ad = Btn(go, "Ad", result.ProcessAddRewardButton);
             GameObject promoObj = Node("Promo", go);
             UI.SC3DBtnCtrl promo = promoObj.AddComponent<UI.SC3DBtnCtrl>();

@@ -82,8 +82,8 @@ namespace Tests
         public void G7_RainDropsFallEveryNextCubeTimeBurstOnACubeAndAfterAPauseWaitOnlyTheRest()
         {
             Play play = Play.Launched();
-            play.PlayUntilScore(18);
-            Transform segment = GameObject.Find("Playground/Segments/Main_Rain").transform;
+            while (Object.FindObjectOfType<RainCube>() == null) play.PlayUntilScore(Play.Score + 1);
+            Transform segment = Object.FindObjectOfType<RainCube>().transform.parent;
             var spawned = new List<(RainCube drop, float at)>();
             RainCube[] earlier = segment.GetComponentsInChildren<RainCube>();
             var pauses = new List<(bool paused, float at)>();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Common;
@@ -101,9 +102,10 @@ namespace Tests
             });
         }
 
-        float _lastKillerTop = float.MinValue;
+        readonly Dictionary<Collider, float> _killerTops = new Dictionary<Collider, float>();
 
-        // Whether a tap now lands on a floor, clear of a falling drop or a crusher on the way down.
+        // Whether a tap now lands on a floor, clear of falling drops, and of a crusher unless it is
+        // on its way up and already above the body.
         bool SafeToHop()
         {
             Character c = Player;
@@ -115,17 +117,18 @@ namespace Tests
             else if (under1) landing = t.Find("1stUnder").position + Vector3.up * 0.5f;
             else if (under2) landing = t.Find("2ndUnder").position + Vector3.up * 0.5f;
             else return false;
+            bool safe = true;
             foreach (Collider k in Physics.OverlapSphere(landing, 8f))
             {
                 ColliderData d = k.GetComponent<ColliderData>();
                 if (d == null || d.Collectable || (d.Cube.CubeType != Cube.Type.RAIN && d.Cube.CubeType != Cube.Type.MOVABLE)) continue;
                 Bounds b = k.bounds;
                 if (new Vector2(b.center.x - landing.x, b.center.z - landing.z).magnitude > 0.8f || b.max.y < landing.y - 0.5f) continue;
-                bool rising = b.max.y >= _lastKillerTop;
-                _lastKillerTop = b.max.y;
-                if (d.Cube.CubeType == Cube.Type.RAIN || !rising || b.min.y < landing.y + 1.9f) return false;
+                bool rising = _killerTops.TryGetValue(k, out float top) && b.max.y > top;
+                _killerTops[k] = b.max.y;
+                if (d.Cube.CubeType == Cube.Type.RAIN || !rising || b.min.y < landing.y + 1.5f) safe = false;
             }
-            return true;
+            return safe;
         }
 
         // The cube a tap now lands on, or null where the floor ahead is missing.

@@ -208,21 +208,21 @@ namespace Tests
             play.Run("wait 2");
             Die(play);
             Assert.False(GameFacebook.Get().LoggedIn);
-            play.Run("click UI/Result/Share", "wait 2");
+            play.Run("click UI/Result/Normal/Share", "wait 2");
             string screen = play.Screen();
             Assert.True(GameFacebook.Get().LoggedIn);
             Assert.Contains("text UI/Coins/Count: 5\n", screen);
-            Assert.DoesNotContain("button UI/Result/Share", screen);
+            Assert.DoesNotContain("button UI/Result/Normal/Share", screen);
 
             play.Run("click UI/Result/Restart", "wait 1");
             Die(play, 4);
             screen = play.Screen();
             Assert.Contains("text UI/Result/NewRecord/Reward", screen);
-            Assert.DoesNotContain("button UI/Result/Share\n", screen);
+            Assert.DoesNotContain("button UI/Result/Normal/Share\n", screen);
             int coins = AppStoreKit.GetActualCoinsCount();
-            play.Run("click UI/Result/ShareRecord", "wait 0.1");
+            play.Run("click UI/Result/NewRecord/ShareRecord", "wait 0.1");
             Assert.Equal(coins + 9, PlayerPrefs.GetInt(AppStoreKit.COINS));
-            Assert.DoesNotContain("button UI/Result/Share", play.Screen());
+            Assert.DoesNotContain("button UI/Result/NewRecord/ShareRecord", play.Screen());
         }
 
         [Fact]
@@ -258,14 +258,11 @@ namespace Tests
         {
             Play play = Play.Launched();
             Transform background = GameObject.Find("Background").transform, pieces = background.Find("Pieces");
-            play.Run("wait 0.5");
-            Assert.Equal(2, pieces.childCount);
-            Transform first = pieces.GetChild(0), next = pieces.GetChild(1);
-            var end = first.GetComponent<Oblanix.Playground.BgSegment>().EndObj.transform.localPosition;
-            var start = next.GetComponent<Oblanix.Playground.BgSegment>().StartObj.transform.localPosition;
-            Assert.Equal(first.localPosition.x + end.x - start.x, next.localPosition.x);
             play.Run("wait 1.5");
-            Assert.True(first == null);
+            Assert.True(pieces.childCount >= 2);
+            Transform first = pieces.GetChild(0), next = pieces.GetChild(1);
+            Vector3 end = first.GetComponent<Oblanix.Playground.BgSegment>().EndObj.transform.position;
+            Assert.Equal(0f, Vector3.Distance(end, next.GetComponent<Oblanix.Playground.BgSegment>().StartObj.transform.position), 3);
 
             float y = background.position.y;
             while (Play.At.y < 1) play.Hop();
@@ -277,6 +274,9 @@ namespace Tests
             string screen = play.Screen();
             Assert.Contains("Storm_0", screen);
             Assert.Contains("Light:Flash_", screen);
+            while (first != null) play.PlayUntilScore(Play.Score + 1);
+            Assert.True(Camera.main.WorldToViewportPoint(end).x < -0.3f);
+            Assert.True(pieces.childCount >= 2);
         }
 
         [Fact]
@@ -389,8 +389,8 @@ namespace Tests
                 GameSingleton.Instance.LastFBRewardTime = Time.realtimeSinceStartup - sinceShare;
                 GameSingleton.Instance.LastFBNewRecordRewardTime = Time.realtimeSinceStartup - sinceRecordShare;
                 MessengerGlobal<int>.Broadcast("UI_SHOW_RESULT_BROADCASTED", -1);
-                string screen = play.Screen();
-                return (screen.Contains("button UI/Result/Share\n"), screen.Contains("button UI/Result/ShareRecord\n"));
+                ResultUI result = Host.SceneObjects().Select(go => go.GetComponent<ResultUI>()).First(r => r != null);
+                return (Host.Get<Button>(result, "_facebookPostGameButton").gameObject.activeSelf, Host.Get<Button>(result, "_facebookPostRecordButton").gameObject.activeSelf);
             }
             Assert.Equal((false, false), Shown(119, 179));
             Assert.Equal((true, false), Shown(121, 179));
