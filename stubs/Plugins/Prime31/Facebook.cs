@@ -237,11 +237,6 @@ namespace Prime31
         {
             this.message = message;
         }
-
-        public override string ToString()
-        {
-            return message;
-        }
     }
 
     public static class Utils

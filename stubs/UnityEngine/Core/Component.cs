@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Component, Behaviour and MonoBehaviour (headless, for running the game's scripts).
-using System;
 using System.Collections;
 
 namespace UnityEngine
@@ -12,31 +11,15 @@ namespace UnityEngine
 
         public Transform transform { get { return _gameObject.transform; } }
 
-        public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
-
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
         public bool CompareTag(string value) { return _gameObject.tag == value; }
 
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
 
-        public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
-
-        public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
-
         public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
 
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
-
-        public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
-
-        public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
-
-        public void SendMessage(string methodName, object value) { _gameObject.SendMessage(methodName, value); }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { _gameObject.SendMessage(methodName, value, options); }
     }
 
     public class Behaviour : Component
@@ -65,11 +48,5 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) { return Scheduler.Start(this, routine); }
 
         public void StopCoroutine(IEnumerator routine) { Scheduler.Stop(this, routine); }
-
-        public void StopCoroutine(Coroutine routine) { Scheduler.Stop(routine); }
-
-        public void StopAllCoroutines() { Scheduler.StopAll(this); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

@@ -51,8 +51,6 @@ namespace UnityEngine
 
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
-        public bool CompareTag(string value) { return tag == value; }
-
         public void SetActive(bool value)
         {
             if (_activeSelf == value) return;
@@ -117,10 +115,6 @@ namespace UnityEngine
         }
 
         // Reaches private methods of every script on the object, as the engine does.
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
@@ -151,11 +145,6 @@ namespace UnityEngine
                 if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return World.SceneObjects().FirstOrDefault(go => go.tag == tag && go.activeInHierarchy);
         }
     }
 }

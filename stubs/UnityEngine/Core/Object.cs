@@ -52,15 +52,6 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original) { return Serializer.Instantiate(original); }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            Object clone = Serializer.Instantiate(original);
-            Transform t = clone is Component c ? c.transform : ((GameObject)clone).transform;
-            t.position = position;
-            t.rotation = rotation;
-            return clone;
-        }
-
         public static T Instantiate<T>(T original) where T : Object { return (T)Serializer.Instantiate(original); }
 
         public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
@@ -99,6 +90,4 @@ namespace UnityEngine
     public sealed class ExecuteInEditMode : Attribute { }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
-    public enum Space { World, Self }
 }

@@ -12,10 +12,8 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static int frameCount { get; private set; }
-        public static float time { get { return (float)_time; } }
         public static float timeSinceLevelLoad { get { return (float)(_time - _levelStart); } }
         public static float realtimeSinceStartup { get { return (float)_realtime; } }
-        public static float fixedDeltaTime = 0.02f;
 
         public static float timeScale
         {
@@ -48,8 +46,6 @@ namespace UnityEngine
         internal static bool Echo = true;
 
         public static void Log(object message) { }
-
-        public static void LogWarning(object message) { }
 
         public static void LogError(object message) { Report("error: " + message); }
 

@@ -18,12 +18,6 @@ namespace UnityEngine
 
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
 
-        public Vector3 localEulerAngles
-        {
-            get { return m_LocalRotation.eulerAngles; }
-            set { m_LocalRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 position
         {
             get { return _parent == null ? m_LocalPosition : _parent.TransformPoint(m_LocalPosition); }
@@ -59,12 +53,6 @@ namespace UnityEngine
             set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
         }
 
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-            set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        }
-
         // Setting the parent keeps the world pose, as the engine does.
         public Transform parent
         {
@@ -83,8 +71,6 @@ namespace UnityEngine
         }
 
         public int childCount { get { return _children.Count; } }
-
-        public void SetParent(Transform newParent) { SetParent(newParent, true); }
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
@@ -105,15 +91,6 @@ namespace UnityEngine
         }
 
         public Transform GetChild(int index) { return _children[index]; }
-
-        public int GetSiblingIndex() { return _parent == null ? 0 : _parent._children.IndexOf(this); }
-
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t._parent)
-                if (t == other) return true;
-            return false;
-        }
 
         // Finds a child, inactive ones included, by name or by a path such as "A/B".
         public Transform Find(string path)
@@ -143,14 +120,6 @@ namespace UnityEngine
             return new Vector3(p.x / m_LocalScale.x, p.y / m_LocalScale.y, p.z / m_LocalScale.z);
         }
 
-        public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-
-        public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
-
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
             Vector3 dir = worldPosition - position;
@@ -162,22 +131,6 @@ namespace UnityEngine
             Quaternion q = Quaternion.AngleAxis(angle, axis);
             position = point + q * (position - point);
             rotation = q * rotation;
-        }
-
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * q;
-            else rotation = q * rotation;
-        }
-
-        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
         }
 
         public IEnumerator GetEnumerator() { return _children.ToArray().GetEnumerator(); }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Quaternion (headless, for running the game's scripts).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -8,10 +7,8 @@ namespace UnityEngine
     // Unity's left-handed behaviour: +90 about Y turns forward into right, +90 about X turns forward
     // into down, +90 about Z turns right into up.
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>, IFormattable
+    public struct Quaternion
     {
-        public const float kEpsilon = 1e-6f;
-
         public float x;
         public float y;
         public float z;
@@ -23,40 +20,6 @@ namespace UnityEngine
             this.y = y;
             this.z = z;
             this.w = w;
-        }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
         }
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
@@ -90,20 +53,6 @@ namespace UnityEngine
                 point.z + qw * tz + (qx * ty - qy * tx));
         }
 
-        // Approximate equality: the rotations are the same (within tolerance) and have the same sign.
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) => Dot(lhs, rhs) > 1f - kEpsilon;
-        public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
-
-        public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-
-        // Angle in degrees between two rotations.
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            if (dot > 1f - kEpsilon) return 0f;
-            return (float)(Math.Acos(dot) * 2.0 * (180.0 / Math.PI));
-        }
-
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             double ax = axis.x, ay = axis.y, az = axis.z;
@@ -112,18 +61,6 @@ namespace UnityEngine
             double half = angle * (Math.PI / 180.0) * 0.5;
             double s = Math.Sin(half) / len;
             return FromDoubles(ax * s, ay * s, az * s, Math.Cos(half));
-        }
-
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            if (q.w < 0f) q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-            double s = Math.Sqrt(Math.Max(0.0, 1.0 - (double)q.w * q.w));
-            angle = (float)(2.0 * Math.Acos(Math.Min(1.0, (double)q.w)) * (180.0 / Math.PI));
-            if (s < 1e-6)
-                axis = new Vector3(1f, 0f, 0f);
-            else
-                axis = new Vector3((float)(q.x / s), (float)(q.y / s), (float)(q.z / s));
         }
 
         // Angles in degrees. Rotates z about Z, then x about X, then y about Y (world axes),
@@ -262,9 +199,6 @@ namespace UnityEngine
             return FromBasis(rx, ry, rz, nx, ny, nz, fx, fy, fz);
         }
 
-        public void SetLookRotation(Vector3 view) => this = LookRotation(view);
-        public void SetLookRotation(Vector3 view, Vector3 up) => this = LookRotation(view, up);
-
         // Shortest rotation turning fromDirection onto toDirection.
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
@@ -297,102 +231,12 @@ namespace UnityEngine
             return FromDoubles(cx / n, cy / n, cz / n, cw / n);
         }
 
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) => this = FromToRotation(fromDirection, toDirection);
-
         public static Quaternion Inverse(Quaternion rotation)
         {
             float n = rotation.x * rotation.x + rotation.y * rotation.y + rotation.z * rotation.z + rotation.w * rotation.w;
             if (n <= 0f) return identity;
             if (Math.Abs(n - 1f) < 1e-6f) return new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w);
             return new Quaternion(-rotation.x / n, -rotation.y / n, -rotation.z / n, rotation.w / n);
-        }
-
-        public static Quaternion Normalize(Quaternion q)
-        {
-            float mag = (float)Math.Sqrt(Dot(q, q));
-            if (mag < Mathf.Epsilon) return identity;
-            return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
-        }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
-
-        public Quaternion normalized => Normalize(this);
-
-        // Spherical interpolation along the shortest path, t clamped to [0, 1].
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            double ax = a.x, ay = a.y, az = a.z, aw = a.w;
-            double bx = b.x, by = b.y, bz = b.z, bw = b.w;
-            double dot = ax * bx + ay * by + az * bz + aw * bw;
-            if (dot < 0.0)
-            {
-                bx = -bx; by = -by; bz = -bz; bw = -bw;
-                dot = -dot;
-            }
-            double wa, wb;
-            if (dot > 0.9995)
-            {
-                wa = 1.0 - t;
-                wb = t;
-            }
-            else
-            {
-                double theta = Math.Acos(Math.Min(dot, 1.0));
-                double sinTheta = Math.Sin(theta);
-                wa = Math.Sin((1.0 - t) * theta) / sinTheta;
-                wb = Math.Sin(t * theta) / sinTheta;
-            }
-            double rx = wa * ax + wb * bx, ry = wa * ay + wb * by, rz = wa * az + wb * bz, rw = wa * aw + wb * bw;
-            double n = Math.Sqrt(rx * rx + ry * ry + rz * rz + rw * rw);
-            if (n < 1e-20) return identity;
-            return FromDoubles(rx / n, ry / n, rz / n, rw / n);
-        }
-
-        // Component-wise interpolation (shortest path) normalised afterwards, t clamped to [0, 1].
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            double sign = Dot(a, b) < 0f ? -1.0 : 1.0;
-            double rx = a.x + (sign * b.x - a.x) * t;
-            double ry = a.y + (sign * b.y - a.y) * t;
-            double rz = a.z + (sign * b.z - a.z) * t;
-            double rw = a.w + (sign * b.w - a.w) * t;
-            double n = Math.Sqrt(rx * rx + ry * ry + rz * rz + rw * rw);
-            if (n < 1e-20) return identity;
-            return FromDoubles(rx / n, ry / n, rz / n, rw / n);
-        }
-
-        // Turns 'from' toward 'to' by at most maxDegreesDelta (negative turns away, at most 180 degrees apart).
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f) return to;
-            float t = maxDegreesDelta / angle;
-            if (t >= 1f) return to;
-            float tMin = (angle - 180f) / angle;
-            if (t < tMin) t = tMin;
-            return SlerpUnclamped(from, to, t);
-        }
-
-        public override bool Equals(object other) => other is Quaternion q && Equals(q);
-        public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
-        public override int GetHashCode() =>
-            unchecked(((x.GetHashCode() * 397 ^ y.GetHashCode()) * 397 ^ z.GetHashCode()) * 397 ^ w.GetHashCode());
-
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format)) format = "F5";
-            if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", "
-                + z.ToString(format, formatProvider) + ", " + w.ToString(format, formatProvider) + ")";
         }
     }
 }

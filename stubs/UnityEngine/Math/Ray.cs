@@ -1,11 +1,10 @@
 // Stand-in for the Unity engine: Ray (headless, for running the game's scripts).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
-    public struct Ray : IFormattable
+    public struct Ray
     {
         private Vector3 m_Origin;
         private Vector3 m_Direction;
@@ -30,14 +29,5 @@ namespace UnityEngine
         }
 
         public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
-
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format)) format = "F2";
-            if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-            return "Origin: " + m_Origin.ToString(format, formatProvider) + ", Dir: " + m_Direction.ToString(format, formatProvider);
-        }
     }
 }

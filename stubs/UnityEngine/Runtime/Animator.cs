@@ -35,7 +35,6 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         public int nameHash { get; internal set; }
-        public int fullPathHash { get { return nameHash; } }
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
     }
@@ -69,8 +68,6 @@ namespace UnityEngine
             if (m_Clips.Any(c => c != null && c.name == name)) _pending = name;
             if (_playing == null) Begin();
         }
-
-        public void ResetTrigger(string name) { if (_pending == name) _pending = null; }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {

@@ -7,9 +7,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, LinuxEditor }
+    public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable }
 
     public static class Application
     {
@@ -20,10 +20,6 @@ namespace UnityEngine
 
         // This machine has no network.
         public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
-
-        public static bool isPlaying { get { return true; } }
-
-        public static int loadedLevel { get { return World.LoadedLevel; } }
 
         // The level changes at the end of the frame.
         public static void LoadLevel(int index) { World.PendingLevel = index; }
@@ -57,21 +53,11 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { _values[key] = value; }
 
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-
-        public static float GetFloat(string key, float defaultValue) { return _values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
-
-        public static void SetFloat(string key, float value) { _values[key] = value; }
-
         public static string GetString(string key) { return GetString(key, string.Empty); }
 
         public static string GetString(string key, string defaultValue) { return _values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
 
         public static void SetString(string key, string value) { _values[key] = value; }
-
-        public static void DeleteKey(string key) { _values.Remove(key); }
-
-        public static void DeleteAll() { _values.Clear(); }
 
         // One setting a line: key, type and value separated by tabs.
         public static void Save()
@@ -107,7 +93,5 @@ namespace UnityEngine
 
         // The prefab the host registered at that path, or null.
         public static Object Load(string path) { return Assets.TryGetValue(path, out Object asset) ? asset : null; }
-
-        public static T Load<T>(string path) where T : Object { return Load(path) as T; }
     }
 }

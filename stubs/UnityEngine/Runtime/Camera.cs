@@ -8,16 +8,11 @@ namespace UnityEngine
     {
         [SerializeField] internal float m_FieldOfView = 60f;
         [SerializeField] internal float m_NearClipPlane = 0.3f;
-        [SerializeField] internal float m_FarClipPlane = 1000f;
         [SerializeField] internal Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 
-        public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
         public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
-        public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
         public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
         public float aspect { get { return (float)Screen.width / Screen.height; } }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
 
         static Camera _main;
 
@@ -47,12 +42,6 @@ namespace UnityEngine
             float t = TanHalf, z = position.z;
             var local = new Vector3((position.x - 0.5f) * 2f * t * aspect * z, (position.y - 0.5f) * 2f * t * z, z);
             return transform.position + transform.rotation * local;
-        }
-
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 v = WorldToViewportPoint(position);
-            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
         }
 
         public Vector3 ScreenToViewportPoint(Vector3 position)

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
-    public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32, Mouse0 = 323 }
+    public enum KeyCode { Escape = 27 }
 
     public struct Touch
     {
@@ -28,16 +28,10 @@ namespace UnityEngine
 
         public static int touchCount { get { return _touches.Length; } }
 
-        public static Touch GetTouch(int index) { return _touches[index]; }
-
         public static bool GetKeyDown(KeyCode key) { return _keysDown.Contains(key); }
 
         public static bool GetMouseButton(int button) { return button == 0 && _mouseHeld; }
 
-        public static bool GetMouseButtonDown(int button) { return button == 0 && _mouseDown; }
-
         public static bool GetMouseButtonUp(int button) { return button == 0 && _mouseUp; }
-
-        public static Vector3 mousePosition { get { return _mousePosition; } }
     }
 }

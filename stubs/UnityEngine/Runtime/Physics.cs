@@ -30,10 +30,6 @@ namespace UnityEngine
         [SerializeField] internal Vector3 m_Center = Vector3.zero;
         [SerializeField] internal Vector3 m_Size = Vector3.one;
 
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-
-        public Vector3 size { get { return m_Size; } set { m_Size = value; } }
-
         public override Bounds bounds
         {
             get
@@ -75,8 +71,6 @@ namespace UnityEngine
     {
         [SerializeField] internal Vector3 m_Center = Vector3.zero;
         [SerializeField] internal float m_Radius = 0.5f;
-
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
 
         public float radius { get { return m_Radius; } set { m_Radius = value; } }
 
@@ -120,12 +114,7 @@ namespace UnityEngine
         public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
-    public class Collision
-    {
-        public Collider collider { get; internal set; }
-        public GameObject gameObject { get { return collider.gameObject; } }
-        public Transform transform { get { return collider.transform; } }
-    }
+    public class Collision { }
 
     public static class Physics
     {
@@ -140,27 +129,12 @@ namespace UnityEngine
             return list;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction)
-        {
-            return Raycast(origin, direction, out RaycastHit hit, float.PositiveInfinity);
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo)
-        {
-            return Raycast(origin, direction, out hitInfo, float.PositiveInfinity);
-        }
-
         // The nearest hit within maxDistance, triggers included.
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
         {
             RaycastHit[] hits = RaycastAll(new Ray(origin, direction), maxDistance);
             hitInfo = hits.OrderBy(h => h.distance).FirstOrDefault();
             return hits.Length > 0;
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance);
         }
 
         public static RaycastHit[] RaycastAll(Ray ray) { return RaycastAll(ray, float.PositiveInfinity); }

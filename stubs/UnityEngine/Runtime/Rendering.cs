@@ -9,8 +9,6 @@ namespace UnityEngine
         public Color color = Color.white;
 
         public Material(string name) { _name = name; }
-
-        public Material(Material source) { _name = source._name; color = source.color; }
     }
 
     public class Renderer : Component
@@ -19,8 +17,6 @@ namespace UnityEngine
         [SerializeField] internal Material[] m_Materials = new Material[0];
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-
-        public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
 
         public Material sharedMaterial
         {
@@ -33,21 +29,13 @@ namespace UnityEngine
             get { return m_Materials.ToArray(); }
             set { m_Materials = value.ToArray(); }
         }
-
-        public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
-
-        public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
     }
-
-    public class MeshRenderer : Renderer { }
 
     public enum LightShadows { None, Hard, Soft }
 
     public class Light : Behaviour
     {
         public LightShadows shadows = LightShadows.Soft;
-        public Color color = Color.white;
-        public float intensity = 1f;
     }
 
     public static class RenderSettings
@@ -58,8 +46,6 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         internal bool _playing;
-
-        public bool isPlaying { get { return _playing; } }
 
         public void Play() { _playing = true; }
 

@@ -14,10 +14,7 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
-    public class Graphic : UIBehaviour
-    {
-        public Color color = Color.white;
-    }
+    public class Graphic : UIBehaviour { }
 
     public class Text : Graphic
     {
