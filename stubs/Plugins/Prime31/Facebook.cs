@@ -123,8 +123,8 @@ namespace Prime31
         }
     }
 
-    // Raises the plug-in's answers on a frame after the call, from its Update, as the real manager does.
-    public class FacebookManager : MonoBehaviour
+    // Raises the plug-in's answers on a frame after the call, as the real manager does.
+    public class FacebookManager : AbstractManager<FacebookManager>
     {
         public static event Action sessionOpenedEvent;
         public static event Action<P31Error> loginFailedEvent;
@@ -137,10 +137,6 @@ namespace Prime31
         public static event Action<Dictionary<string, object>> shareDialogSucceededEvent;
         public static event Action<P31Error> shareDialogFailedEvent;
         public static event Action<string> dialogCompletedWithUrlEvent;
-
-        private static FacebookManager _instance;
-        // Each answer with the frame it was asked on.
-        private static readonly List<KeyValuePair<int, Action>> _queue = new List<KeyValuePair<int, Action>>();
 
         static FacebookManager()
         {
@@ -157,20 +153,8 @@ namespace Prime31
                 shareDialogSucceededEvent = null;
                 shareDialogFailedEvent = null;
                 dialogCompletedWithUrlEvent = null;
-                _queue.Clear();
-                _instance = null;
+                Forget();
             };
-        }
-
-        internal static void Post(Action raise)
-        {
-            if (_instance == null)
-            {
-                GameObject holder = new GameObject("FacebookManager");
-                DontDestroyOnLoad(holder);
-                _instance = holder.AddComponent<FacebookManager>();
-            }
-            _queue.Add(new KeyValuePair<int, Action>(Time.frameCount, raise));
         }
 
         internal static void RaiseSessionOpened()
@@ -209,23 +193,6 @@ namespace Prime31
         {
             if (graphRequestFailedEvent != null)
                 graphRequestFailedEvent(error);
-        }
-
-        private void Update()
-        {
-            List<KeyValuePair<int, Action>> due = _queue.FindAll(entry => entry.Key < Time.frameCount);
-            _queue.RemoveAll(entry => entry.Key < Time.frameCount);
-            foreach (KeyValuePair<int, Action> entry in due)
-            {
-                try
-                {
-                    entry.Value();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-            }
         }
     }
 

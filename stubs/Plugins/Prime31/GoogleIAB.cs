@@ -52,8 +52,8 @@ public static class GoogleIAB
     }
 }
 
-// Raises the plug-in's answers on a frame after the call, from its Update, as the real manager does.
-public class GoogleIABManager : MonoBehaviour
+// Raises the plug-in's answers on a frame after the call, as the real manager does.
+public class GoogleIABManager : Prime31.AbstractManager<GoogleIABManager>
 {
     public static event Action billingSupportedEvent;
     public static event Action<string> billingNotSupportedEvent;
@@ -61,10 +61,6 @@ public class GoogleIABManager : MonoBehaviour
     public static event Action<string> queryInventoryFailedEvent;
     public static event Action<GooglePurchase> purchaseSucceededEvent;
     public static event Action<string, int> purchaseFailedEvent;
-
-    private static GoogleIABManager _instance;
-    // Each answer with the frame it was asked on.
-    private static readonly List<KeyValuePair<int, Action>> _queue = new List<KeyValuePair<int, Action>>();
 
     static GoogleIABManager()
     {
@@ -76,20 +72,8 @@ public class GoogleIABManager : MonoBehaviour
             queryInventoryFailedEvent = null;
             purchaseSucceededEvent = null;
             purchaseFailedEvent = null;
-            _queue.Clear();
-            _instance = null;
+            Forget();
         };
-    }
-
-    internal static void Post(Action raise)
-    {
-        if (_instance == null)
-        {
-            GameObject holder = new GameObject("GoogleIABManager");
-            DontDestroyOnLoad(holder);
-            _instance = holder.AddComponent<GoogleIABManager>();
-        }
-        _queue.Add(new KeyValuePair<int, Action>(Time.frameCount, raise));
     }
 
     internal static void RaiseBillingSupported()
@@ -108,23 +92,6 @@ public class GoogleIABManager : MonoBehaviour
     {
         if (purchaseFailedEvent != null)
             purchaseFailedEvent(message, response);
-    }
-
-    private void Update()
-    {
-        List<KeyValuePair<int, Action>> due = _queue.FindAll(entry => entry.Key < Time.frameCount);
-        _queue.RemoveAll(entry => entry.Key < Time.frameCount);
-        foreach (KeyValuePair<int, Action> entry in due)
-        {
-            try
-            {
-                entry.Value();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
-        }
     }
 }
 
