@@ -73,9 +73,9 @@ namespace Example
             for (int i = 0; i < frames && !Ended; i++) Frame();
         }
 
-        void Frame()
+        void Frame(Action input = null)
         {
-            Host.Step();
+            Host.Step(input);
             _sounds.AddRange(Host.TakeSounds());
             _triggers.AddRange(Host.TakeTriggers());
             if (Host.QuitRequested) Ended = true;
@@ -113,27 +113,34 @@ namespace Example
             Host.SetMouse(phase != TouchPhase.Ended, phase == TouchPhase.Began, phase == TouchPhase.Ended, position);
         }
 
-        void Release()
+        // The finger lifts in a frame of its own, after which the screen is untouched.
+        void Release(Action up)
         {
-            Frame();
+            Frame(up);
             Host.SetTouches();
             Host.SetMouse(false, false, false, Center);
         }
 
+        // A finger lifted over a button presses it, whether or not it moved.
+        static void Up(EventTrigger target, Vector2 position)
+        {
+            if (target == null) return;
+            target.OnPointerUp(Pointer(position, Vector2.zero));
+            Button button = target.GetComponent<Button>();
+            if (button != null) button.OnPointerClick(Pointer(position, Vector2.zero));
+        }
+
         public void Tap()
         {
-            EventTrigger target = TouchTarget();
+            EventTrigger target = null;
             Touch(TouchPhase.Began, Center, Vector2.zero);
-            if (target != null) target.OnPointerDown(Pointer(Center, Vector2.zero));
-            Frame();
-            Touch(TouchPhase.Ended, Center, Vector2.zero);
-            if (target != null)
+            Frame(() =>
             {
-                target.OnPointerUp(Pointer(Center, Vector2.zero));
-                Button button = target.GetComponent<Button>();
-                if (button != null) button.OnPointerClick(Pointer(Center, Vector2.zero));
-            }
-            Release();
+                target = TouchTarget();
+                if (target != null) target.OnPointerDown(Pointer(Center, Vector2.zero));
+            });
+            Touch(TouchPhase.Ended, Center, Vector2.zero);
+            Release(() => Up(target, Center));
         }
 
         // Press, drag a third of the screen height that way over a few frames, release; on the
@@ -151,25 +158,33 @@ namespace Example
             }
             const int steps = 8;
             Vector2 step = way * (UnityEngine.Screen.height / 3f / steps);
-            ScrollRect pages = ShownPages();
-            EventTrigger target = pages != null ? pages.GetComponent<EventTrigger>() : TouchTarget();
+            ScrollRect pages = null;
+            EventTrigger target = null;
             Vector2 position = Center;
             Touch(TouchPhase.Began, position, Vector2.zero);
-            if (pages != null) pages.OnBeginDrag(Pointer(position, Vector2.zero));
-            else if (target != null) target.OnPointerDown(Pointer(position, Vector2.zero));
-            Frame();
+            Frame(() =>
+            {
+                pages = ShownPages();
+                target = pages != null ? pages.GetComponent<EventTrigger>() : TouchTarget();
+                if (pages != null) pages.OnBeginDrag(Pointer(position, Vector2.zero));
+                else if (target != null) target.OnPointerDown(Pointer(position, Vector2.zero));
+            });
             for (int i = 0; i < steps; i++)
             {
                 position += step;
                 Touch(TouchPhase.Moved, position, step);
-                if (pages != null) pages.OnDrag(Pointer(position, step));
-                if (target != null) target.OnDrag(Pointer(position, step));
-                Frame();
+                Frame(() =>
+                {
+                    if (pages != null) pages.OnDrag(Pointer(position, step));
+                    if (target != null) target.OnDrag(Pointer(position, step));
+                });
             }
             Touch(TouchPhase.Ended, position, Vector2.zero);
-            if (pages != null) pages.OnEndDrag(Pointer(position, Vector2.zero));
-            else if (target != null) target.OnPointerUp(Pointer(position, Vector2.zero));
-            Release();
+            Release(() =>
+            {
+                if (pages != null) pages.OnEndDrag(Pointer(position, Vector2.zero));
+                else Up(target, position);
+            });
             return string.Empty;
         }
 
@@ -179,18 +194,29 @@ namespace Example
             return panel == null ? null : panel.GetComponentInChildren<ScrollRect>();
         }
 
-        // Presses the button at that path, as a finger would.
+        // Presses the button at that path, as a finger would: not one that a shown panel covers.
         public string Click(string path)
         {
             GameObject go = path == null ? null : GameObject.Find(path);
             Button button = go == null ? null : go.GetComponent<Button>();
-            if (button == null || !button.isActiveAndEnabled || !button.interactable) return "no button to press at " + path + "\n";
+            if (button == null || !Reachable(button)) return "no button to press at " + path + "\n";
             Touch(TouchPhase.Began, Center, Vector2.zero);
             Frame();
             Touch(TouchPhase.Ended, Center, Vector2.zero);
-            button.OnPointerClick(Pointer(Center, Vector2.zero));
-            Release();
+            Release(() => button.OnPointerClick(Pointer(Center, Vector2.zero)));
             return string.Empty;
+        }
+
+        // Shown, pressable, and under no overlay panel drawn after it on the same canvas.
+        static bool Reachable(Button button)
+        {
+            if (!button.isActiveAndEnabled || !button.interactable) return false;
+            Transform top = button.transform;
+            while (top.parent != null && top.parent.parent != null) top = top.parent;
+            if (top.parent == null) return true;
+            List<Transform> layers = top.parent.Cast<Transform>().ToList();
+            return !UnityEngine.Object.FindObjectsOfType(typeof(UIPanel)).Cast<UIPanel>()
+                .Any(p => Overlays.Contains(p.Type) && p.transform.parent == top.parent && layers.IndexOf(p.transform) > layers.IndexOf(top));
         }
 
         public static string PathOf(Transform t)
@@ -217,7 +243,7 @@ namespace Example
             sb.Append('+').Append('-', Columns).Append("+\n");
             foreach (Text text in Host.SceneObjects().SelectMany(go => go.GetComponents<Text>()).Where(t => t.isActiveAndEnabled))
                 sb.Append("text ").Append(PathOf(text.transform)).Append(": ").Append(text.text).Append('\n');
-            foreach (Button button in Host.SceneObjects().SelectMany(go => go.GetComponents<Button>()).Where(b => b.isActiveAndEnabled && b.interactable))
+            foreach (Button button in Host.SceneObjects().SelectMany(go => go.GetComponents<Button>()).Where(Reachable))
                 sb.Append("button ").Append(PathOf(button.transform)).Append('\n');
             sb.Append("sounds: ").Append(string.Join(", ", _sounds)).Append('\n');
             sb.Append("triggers: ").Append(string.Join(", ", _triggers)).Append('\n');

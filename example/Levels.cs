@@ -38,8 +38,10 @@ namespace Example
             Add<UI.SplashCtrl>(Node("Splash"), "_duration", 1f);
             GameObject music = Node("Music");
             AudioSource source = music.AudioSourceWith(loop: true);
+            // The scene's source holds the normal clip, not playing until StartGame plays it.
+            source.clip = AudioClip.Create("Music", 90f);
             Add<Audio.MusicCtrl>(music,
-                "_soundClipNormal", AudioClip.Create("Music", 90f),
+                "_soundClipNormal", source.clip,
                 "_soundClipZombie", AudioClip.Create("MusicZombie", 60f),
                 "_audioSource", source);
         }

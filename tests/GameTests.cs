@@ -18,7 +18,7 @@ namespace Tests
             string screen = play.Screen();
             Assert.StartsWith("level 1", screen);
             foreach (string shown in new[] { "button UI/TouchToStart/Start", "text UI/Ingame/Score: 0", "text UI/Ingame/Best: 0",
-                                             "text UI/Coins/Count: 0", "music: Music at volume 0.40" })
+                                             "text UI/Coins/Count: 0", "music: Music at volume 0.40", "sounds: Music\n" })
                 Assert.Contains(shown, screen);
             string saved = File.ReadAllText(play.PrefsFile);
             foreach (string key in new[] { "MUSIC_ENABLED\tint\t1", "SFX_ENABLED\tint\t1", "SHADOWS_ENABLED\tint\t0" })
@@ -26,6 +26,10 @@ namespace Tests
             UnityEngine.UI.Text price = Host.SceneObjects().First(go => GameHost.PathOf(go.transform) == "UI/Collection/Pages/Content/Monkey/BuyMoney/Price")
                 .GetComponent<UnityEngine.UI.Text>();
             Assert.Equal("$0.99", price.text);
+
+            screen = Play.Launched(1, "MUSIC_ENABLED", 0).Screen();
+            Assert.Contains("sounds: \n", screen);
+            Assert.Contains("(stopped)\n", screen);
         }
 
         [Fact]
@@ -38,7 +42,7 @@ namespace Tests
             Assert.DoesNotContain("UI/Powerups/Teleport/Button", play.Screen());
             Vector3 camera = GameObject.Find("CameraContainer").transform.position;
 
-            play.Hop();
+            play.Hop("swipe up");
             Assert.Contains("button UI/Powerups/Teleport/Button", play.Screen());
             Assert.NotEqual(camera, GameObject.Find("CameraContainer").transform.position);
             foreach (string way in new[] { "up", "down", "left", "right" }) play.Hop("swipe " + way);
@@ -151,6 +155,8 @@ namespace Tests
             Transform lift = GameObject.Find("Playground/Segments/Medium_Lift/Lift").transform;
             play.Run("click UI/Ingame/Pause", "wait 0.5");
             Assert.Contains("button UI/Pause/Continue", play.Screen());
+            Assert.DoesNotContain("button UI/Powerups/Teleport/Button", play.Screen());
+            Assert.Equal("no button to press at UI/Powerups/Teleport/Button\n", play.Run("click UI/Powerups/Teleport/Button"));
             Vector3 liftAt = lift.position, cameraAt = Camera();
             play.Run("tap", "wait 2");
             Assert.Equal((24f, liftAt, cameraAt), (Play.At.z, lift.position, Camera()));

@@ -75,6 +75,18 @@ namespace Tests
             Assert.DoesNotContain("button UI/Pause/Colors", screen);
         }
 
+        // The zombie is made at a frame's end while a finger is down; it takes the lift once started.
+        [Fact]
+        public void AZombieMadeBetweenPressAndLiftTakesTheTouch()
+        {
+            Play play = Play.Launched();
+            for (int i = 0; i < 25; i++) play.Run("tap", "wait 0.6");
+            play.Run("click UI/Powerups/Teleport/Button", "wait 3");
+            for (int i = 0; i < 14; i++) play.Run("tap", "wait 0.6");
+            Assert.Contains("Zombie:MoveForward", play.Screen());
+            Assert.Empty(Host.Errors);
+        }
+
         [Fact]
         public void G12_TeleportCostsOneTwoThreeCoinsCarriesToTheNextSegmentStartAndScoresTheDistance()
         {

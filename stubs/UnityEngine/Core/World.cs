@@ -273,12 +273,15 @@ namespace UnityEngine
             return _hot[mb] = (Make("Update"), Make("LateUpdate"));
         }
 
-        internal static void Frame(float frameTime)
+        // The input is what the event system hands over in this frame: after the frame's pending
+        // Starts and the physics, before the Updates.
+        internal static void Frame(float frameTime, Action input)
         {
             Time.BeginFrame(frameTime);
             Phase = FramePhase.Update;
             RunStarts();
             Physics.Simulate();
+            if (input != null) Run(input);
             foreach (MonoBehaviour mb in _behaviours.ToArray())
                 if (mb._onEnabled && mb._started && !mb._destroyed && Hot(mb).update != null) Run(Hot(mb).update);
             Scheduler.Resume(false);
