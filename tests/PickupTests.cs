@@ -87,6 +87,22 @@ namespace Tests
             Assert.Empty(Host.Errors);
         }
 
+        // Left behind by the scrolling camera, the player wakes as the zombie back in view.
+        [Fact]
+        public void AZombieWakingPastTheLeftEdgeIsBroughtBackIntoView()
+        {
+            Play play = Play.Launched(1, "APPSTOREKIT_PLAYERPREFS_COINS", 1000);
+            play.Run("tap", "wait 0.7");
+            for (int i = 0; i < 10; i++) play.Run("click UI/Powerups/Teleport/Button", "wait 3");
+            play.Run("wait 1.5");
+            for (int i = 0; i < 36; i++) play.Run("tap", "wait 0.35");
+            play.Run("wait 14");
+            Assert.Equal("Zombie", Play.Player.name);
+            Assert.InRange(Camera.main.WorldToViewportPoint(Play.At).x, 0f, 1f);
+            play.Hop();
+            Assert.Contains("Zombie:MoveForward", play.Screen());
+        }
+
         [Fact]
         public void G12_TeleportCostsOneTwoThreeCoinsCarriesToTheNextSegmentStartAndScoresTheDistance()
         {

@@ -22,6 +22,7 @@ namespace Tests
             int best = deaths[0].score;
             string screen = play.Screen();
             Assert.Contains("text UI/Result/Normal/Score: " + best, screen);
+            Assert.Contains("text UI/Result/Best: BEST " + best + "\n", screen);
             Assert.Equal(best, PlayerPrefs.GetInt("BEST_SCORE"));
             Assert.Contains("button UI/Result/Promo/View", screen);
             Assert.DoesNotContain("UI/Result/NewRecord", screen);

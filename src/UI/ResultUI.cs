@@ -115,8 +115,6 @@ namespace UI
 		{
 			base.OnShowStart();
 			_normalPanelDistanceCounter.SetValue (GameSingleton.Instance.ActualScore, false, false);
-			// The best score is read after ShowResultBroadcasted may have written a new value.
-			_bestDistanceText.text = "BEST " + PlayerPrefs.GetInt("BEST_SCORE") + string.Empty;
 			MessengerGlobal<bool>.Broadcast("PAUSE_EVENT",true);
 		}
 		
@@ -312,6 +310,8 @@ namespace UI
 				PlayerPrefs.SetInt("BEST_SCORE", GameSingleton.Instance.NewRecordScore);
 				PlayerPrefs.Save();
 			}
+			// The best score is read after a new record has been stored above.
+			_bestDistanceText.text = "BEST " + PlayerPrefs.GetInt("BEST_SCORE") + string.Empty;
 			if (_newRecordAchieved && PlayerPrefs.GetInt("MUSIC_ENABLED") == 1)
 			{
 				MusicCtrl.Instance.SetVolume(0.1f, false, 3); // attenuation on 3 sec.

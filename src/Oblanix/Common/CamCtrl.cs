@@ -197,9 +197,9 @@ namespace Oblanix.Common
         {
             this._follow = true;
             // Near the left edge (viewport x under 0.15), the follow target is shifted 5 units
-            // against CharacterObj's right vector instead of keeping the current framing.
+            // back along CharacterObj's forward vector instead of keeping the current framing.
             if ((double) ((Vector2) Camera.main.WorldToViewportPoint(this.PlayerCharacter.transform.position)).x < 0.150000005960464)
-                this._followOffset = this.transform.position - (this.PlayerCharacter.transform.position + this.PlayerCharacter.CharacterObj.transform.right * 5f);
+                this._followOffset = this.transform.position - (this.PlayerCharacter.transform.position + this.PlayerCharacter.CharacterObj.transform.forward * 5f);
             else
                 this._followOffset = this.transform.position - this.PlayerCharacter.transform.position;
         }
