@@ -28,9 +28,10 @@ namespace Example
 
         public bool Ended { get; private set; }
 
-        public GameHost(int seed, string prefsFile)
+        public GameHost(int seed, string prefsFile, string facebookFile = null)
         {
             Host.Reset(prefsFile);
+            if (facebookFile != null) Prime31.FacebookAndroid.holdScores(facebookFile);
             Levels.Register();
             UnityEngine.Random.InitState(seed);
             Host.LoadLevel(Levels.Splash);

@@ -12,11 +12,13 @@ namespace Example
         {
             int seed = 1;
             string prefs = "playerprefs.txt";
+            string facebook = null;
             bool library = false;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--seed" && i + 1 < args.Length) seed = int.Parse(args[++i]);
                 else if (args[i] == "--prefs" && i + 1 < args.Length) prefs = args[++i];
+                else if (args[i] == "--facebook" && i + 1 < args.Length) facebook = args[++i];
                 else if (args[i] == "library") library = true;
                 else { Console.Error.WriteLine("unknown argument: " + args[i]); return 2; }
             }
@@ -25,7 +27,7 @@ namespace Example
                 Console.Write(Library.LibraryExample.Run());
                 return 0;
             }
-            var game = new GameHost(seed, prefs);
+            var game = new GameHost(seed, prefs, facebook);
             string line;
             while (!game.Ended && (line = Console.ReadLine()) != null)
             {

@@ -19,10 +19,10 @@ namespace Tests
         public readonly GameHost Game;
         public readonly string PrefsFile;
 
-        public Play(int seed = 1, string prefsFile = null)
+        public Play(int seed = 1, string prefsFile = null, string facebookFile = null)
         {
             PrefsFile = prefsFile ?? Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".txt");
-            Game = new GameHost(seed, PrefsFile);
+            Game = new GameHost(seed, PrefsFile, facebookFile);
         }
 
         // Launched and past the splash, in game with the touch-to-start button up; the settings

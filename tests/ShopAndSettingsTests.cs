@@ -193,16 +193,18 @@ namespace Tests
         [Fact]
         public void G18_SharingLogsInFirstRewardsOncePerResultAndTheBestScoreComesFromFacebook()
         {
-            var play = new Play();
-            FacebookAndroid.init();
-            FacebookAndroid.login();
-            FacebookAndroid.graphRequest("me/scores", "POST", new Dictionary<string, object> { { "score", 4 } });
+            string scores = Path.GetTempFileName();
+            File.WriteAllLines(scores, new[] { "Ann\t90", "Player\t4", "Bob\t7" });
+            var play = new Play(facebookFile: scores);
             play.Run("wait 2");
             Assert.Contains("text UI/Ingame/Best: 4\n", play.Screen());
             play.Hop();
+            var log = new StringWriter();
+            TextWriter output = System.Console.Out;
+            System.Console.SetOut(log);
             play.Run("click UI/Ingame/Pause", "click UI/Pause/Leaderboard", "click UI/Pause/MyScore", "wait 0.2", "quit");
-            Assert.Equal(new[] { new KeyValuePair<string, int>("Player", 4) }, GameFacebook.Get().LeaderBoard);
-            Assert.Equal(4, GameFacebook.Get().MyScore);
+            System.Console.SetOut(output);
+            Assert.Equal("log: [[Ann, 90], [Bob, 7], [Player, 4]]\nlog: 4\n", log.ToString());
 
             play = new Play(prefsFile: play.PrefsFile);
             play.Run("wait 2");

@@ -9,42 +9,26 @@ using valdetix.Social.FB;
 namespace Social.FB
 {
     /// <summary>
-    /// The game's scores on Facebook: the leaderboard, the player's own score, and the best score
-    /// carried over on the first run. Each request logs in first when there is no session and is
-    /// asked once the session opens.
+    /// The game's scores on Facebook: the leaderboard and the player's own score, written to the
+    /// log, and the best score carried over on the first run. Each request logs in first when there
+    /// is no session and is asked once the session opens.
     /// </summary>
-    public class GameFacebook
+    public class GameFacebook : Singleton<GameFacebook>
     {
         public const string MSG_SCORE_SYNCED_FROM_FB = "Social.FB.GameFacebook.MSG_SCORE_SYNCED_FROM_FB";
 
         private enum Request { LeaderBoard, MyScore, SyncScore }
 
-        private static GameFacebook _instance;
-
         // Requests waiting for the session, and those asked, in the order the answers come.
         private readonly List<Request> _waitingForSession = new List<Request>();
         private readonly Queue<Request> _asked = new Queue<Request>();
-        private readonly List<KeyValuePair<string, int>> _leaderBoard = new List<KeyValuePair<string, int>>();
-
-        static GameFacebook()
-        {
-            // A fresh engine gets a fresh instance, with no subscription left from the old one.
-            Host.Resetting += () =>
-            {
-                if (_instance != null)
-                    _instance.Unsubscribe();
-                _instance = null;
-            };
-        }
 
         public static GameFacebook Get()
         {
-            if (_instance == null)
-                _instance = new GameFacebook();
-            return _instance;
+            return Instance;
         }
 
-        private GameFacebook()
+        void Awake()
         {
             FacebookManager.sessionOpenedEvent += SessionOpened;
             FacebookManager.loginFailedEvent += LoginFailed;
@@ -56,19 +40,6 @@ namespace Social.FB
         {
             get { return FacebookAndroid.isSessionValid(); }
         }
-
-        /// <summary>
-        /// The names and scores of the last leaderboard asked, best first.
-        /// </summary>
-        public IList<KeyValuePair<string, int>> LeaderBoard
-        {
-            get { return _leaderBoard.AsReadOnly(); }
-        }
-
-        /// <summary>
-        /// The player's score as last asked.
-        /// </summary>
-        public int MyScore { get; private set; }
 
         public void GetLeaderBoard()
         {
@@ -89,7 +60,7 @@ namespace Social.FB
             Ask(Request.SyncScore);
         }
 
-        private void Unsubscribe()
+        void OnDestroy()
         {
             FacebookManager.sessionOpenedEvent -= SessionOpened;
             FacebookManager.loginFailedEvent -= LoginFailed;
@@ -144,22 +115,24 @@ namespace Social.FB
 
             if (request == Request.LeaderBoard)
             {
-                _leaderBoard.Clear();
-                _leaderBoard.AddRange(entries);
-                _leaderBoard.Sort((a, b) => b.Value.CompareTo(a.Value));
+                // Best first.
+                entries.Sort((a, b) => b.Value.CompareTo(a.Value));
+                Utils.logObject(entries);
                 return;
             }
 
-            MyScore = entries.Count > 0 ? entries[0].Value : 0;
-            if (request == Request.SyncScore)
+            int myScore = entries.Count > 0 ? entries[0].Value : 0;
+            if (request == Request.MyScore)
             {
-                if (MyScore > PlayerPrefs.GetInt("BEST_SCORE"))
-                {
-                    PlayerPrefs.SetInt("BEST_SCORE", MyScore);
-                    PlayerPrefs.Save();
-                }
-                MessengerGlobal<int>.Broadcast(MSG_SCORE_SYNCED_FROM_FB, MyScore);
+                Utils.logObject(myScore);
+                return;
             }
+            if (myScore > PlayerPrefs.GetInt("BEST_SCORE"))
+            {
+                PlayerPrefs.SetInt("BEST_SCORE", myScore);
+                PlayerPrefs.Save();
+            }
+            MessengerGlobal<int>.Broadcast(MSG_SCORE_SYNCED_FROM_FB, myScore);
         }
 
         /// <summary>

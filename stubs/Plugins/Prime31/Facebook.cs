@@ -1,6 +1,6 @@
 // Stand-in for the Prime31 Facebook plug-in (FacebookAndroid, FacebookManager, P31Error, Utils): a
 // plain sign-in with no network. Login opens a session at once, the share dialog completes with a
-// post address, and graph requests for scores answer from the scores it holds.
+// post address, and graph requests for scores answer from the scores the start gives it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,17 +16,29 @@ namespace Prime31
 
         private static bool _initialized;
         private static bool _sessionOpen;
-        private static bool _scored;
-        private static int _score;
         private static int _posts;
+        // The scores the server holds, in the file's order; the one named Player is this user's.
+        private static readonly List<KeyValuePair<string, int>> _scores = new List<KeyValuePair<string, int>>();
 
         static FacebookAndroid()
         {
             Host.Resetting += () =>
             {
-                _initialized = _sessionOpen = _scored = false;
-                _score = _posts = 0;
+                _initialized = _sessionOpen = false;
+                _posts = 0;
+                _scores.Clear();
             };
+        }
+
+        // The server's data, given by the start: a line each, the user's name, a tab, the score.
+        public static void holdScores(string file)
+        {
+            foreach (string line in System.IO.File.ReadAllLines(file))
+            {
+                string[] fields = line.Split('\t');
+                if (fields.Length == 2)
+                    _scores.Add(new KeyValuePair<string, int>(fields[0].Trim(), int.Parse(fields[1].Trim())));
+            }
         }
 
         public static void init()
@@ -62,8 +74,8 @@ namespace Prime31
             FacebookManager.Post(() => FacebookManager.RaiseShareDialogSucceeded(url, parameters));
         }
 
-        // GET "me/scores" gives the player's own entry (score 0 before any), GET "app/scores" every
-        // entry held, POST "me/scores" with a "score" stores the player's score.
+        // GET "me/scores" gives the player's own entry (score 0 without one), GET "app/scores" every
+        // entry held.
         public static void graphRequest(string graphPath, string httpMethod, Dictionary<string, object> parameters)
         {
             string path = (graphPath ?? string.Empty).Trim('/').ToLowerInvariant();
@@ -73,48 +85,38 @@ namespace Prime31
                 FacebookManager.Post(() => FacebookManager.RaiseGraphRequestFailed(new P31Error("No open session")));
                 return;
             }
-            object result = null;
+            List<KeyValuePair<string, int>> entries;
             if (method == "GET" && path == "me/scores")
             {
-                result = Scores(true);
+                entries = _scores.FindAll(s => s.Key == PlayerName);
+                if (entries.Count == 0)
+                    entries.Add(new KeyValuePair<string, int>(PlayerName, 0));
             }
             else if (method == "GET" && path == "app/scores")
             {
-                result = Scores(_scored);
+                entries = _scores;
             }
-            else if (method == "POST" && path == "me/scores" && parameters != null && parameters.ContainsKey("score"))
-            {
-                int score;
-                if (int.TryParse(Convert.ToString(parameters["score"]), out score))
-                {
-                    _score = score;
-                    _scored = true;
-                    Dictionary<string, object> answer = new Dictionary<string, object>();
-                    answer.Add("success", true);
-                    result = answer;
-                }
-            }
-            if (result == null)
+            else
             {
                 P31Error error = new P31Error("Unsupported graph request: " + method + " " + graphPath);
                 FacebookManager.Post(() => FacebookManager.RaiseGraphRequestFailed(error));
                 return;
             }
+            object result = Scores(entries);
             FacebookManager.Post(() => FacebookManager.RaiseGraphRequestCompleted(result));
         }
 
-        // The graph's shape: "data" -> [ { "user" -> { "id", "name" }, "score" -> int } ].
-        private static Dictionary<string, object> Scores(bool withPlayer)
+        // The graph's shape: "data" -> [ { "user" -> { "name" }, "score" -> int } ].
+        private static Dictionary<string, object> Scores(List<KeyValuePair<string, int>> entries)
         {
             List<object> data = new List<object>();
-            if (withPlayer)
+            foreach (KeyValuePair<string, int> score in entries)
             {
                 Dictionary<string, object> user = new Dictionary<string, object>();
-                user.Add("id", PlayerId);
-                user.Add("name", PlayerName);
+                user.Add("name", score.Key);
                 Dictionary<string, object> entry = new Dictionary<string, object>();
                 entry.Add("user", user);
-                entry.Add("score", _scored ? _score : 0);
+                entry.Add("score", score.Value);
                 data.Add(entry);
             }
             Dictionary<string, object> answer = new Dictionary<string, object>();

@@ -45,7 +45,8 @@ namespace UnityEngine
         internal static readonly List<string> Errors = new List<string>();
         internal static bool Echo = true;
 
-        public static void Log(object message) { }
+        // As the engine's log: a line of its own in the output.
+        public static void Log(object message) { Console.WriteLine("log: " + message); }
 
         public static void LogError(object message) { Report("error: " + message); }
 
