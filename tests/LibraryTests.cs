@@ -53,6 +53,14 @@ namespace Tests
                 "frame 3: A coroutine, 2 frames", "frame 3: A after", "frame 3: P before", "frame 3: P after", "frame 3: B before",
                 "frame 4: B coroutine, 1 frame", "frame 4: B after", "frame 4: C before", "frame 4: C after",
                 "ExecutedAction told of 12 steps, ready True");
+
+            ActionsJob.Open();
+            var x = new Step("X", 1);
+            x.AddPrioritizedActionOnEnd(new Step("P", 0));
+            x.AddPrioritizedActionOnEnd(new Step("Q", 0));
+            valdetix.Ctrl.GameCtrl.Push(x);
+            Scene.Frames(3);
+            InOrder(Scene.Done(), "X after", "P after", "Q after");
         }
 
         [Fact]
@@ -71,6 +79,12 @@ namespace Tests
                 "resumed (the pause is left out): 0.50 s later 1.50, RUNNING", "at time scale 0.50 (real time counts): 1.00 s later 2.50, RUNNING",
                 "stopped: 0.50 s later 2.50, STOPPED", "started after the stop (from zero): 0.50 s later 0.50, RUNNING",
                 "reset: 0.00", "after the reset: 0.50 s later 0.50, RUNNING");
+
+            Scene.Load(() => { });
+            Timer timer = new GameObject("Timer").AddComponent<Timer>();
+            timer.StartCounting();
+            Scene.Seconds(0.5f);
+            Assert.Equal((Timer.State.RUNNING, "0.50"), (timer.TimerState, Scene.N(timer.ActualTime)));
         }
 
         [Fact]
@@ -114,7 +128,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheRotatorsAngleGrowsCounterClockwiseFromZeroToThreeSixty()
+        public void TheRotatorsAngleGrowsCounterClockwiseFromZeroToThreeSixtyAndItsDeltaWrapsAcrossZero()
         {
             Scene.Load(TwoFingersJob.Build);
             Scene.Frames(1);
@@ -123,7 +137,7 @@ namespace Tests
             TwoFingersJob.Pair(TouchPhase.Moved, new Vector2(868, 471), new Vector2(1052, 609));
             TwoFingersJob.Pair(TouchPhase.Moved, new Vector2(845, 540), new Vector2(1075, 540));
             TwoFingersJob.Pair(TouchPhase.Moved, new Vector2(868, 609), new Vector2(1052, 471));
-            Assert.Equal(new[] { "rotation delta 0.00", "rotation delta 36.87", "rotation delta -36.87", "rotation delta 323.13" },
+            Assert.Equal(new[] { "rotation delta 0.00", "rotation delta 36.87", "rotation delta -36.87", "rotation delta -36.87" },
                 Scene.Done().Where(l => l.StartsWith("rotation delta")));
         }
 

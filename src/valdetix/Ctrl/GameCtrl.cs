@@ -254,13 +254,14 @@ namespace valdetix.Ctrl
 
             action.SetActualExecuteOrder(GCAction.ProgressState.END);
 
-            // Prioritized follow-ups run before the queue, one per completion; each one then
-            // chains the next when it finishes.
+            // Prioritized follow-ups run before the queue, one per completion; the first takes
+            // the rest over and chains the next when it finishes.
             if (action.GetPrioritizedActionsOnEnd() != null && action.GetPrioritizedActionsOnEnd().Count > 0)
             {
                 GCAction tmp = action.GetPrioritizedActionsOnEnd()[0];
+                for (int i = 1; i < action.GetPrioritizedActionsOnEnd().Count; i++) tmp.AddPrioritizedActionOnEnd(action.GetPrioritizedActionsOnEnd()[i]);
                 StartForkCoroutine(ExecuteActionCoroutine(tmp));
-                action.GetPrioritizedActionsOnEnd().RemoveAt(0);
+                action.GetPrioritizedActionsOnEnd().Clear();
             }
             else
             {

@@ -93,9 +93,9 @@ namespace valdetix.TouchManager
             if (!t1.Dragged || !t2.Dragged) return;
 
             _actualAngle = Angle(touches);
-            // This is a plain difference with no wrapping, so going from 359 to 1 degrees gives
-            // -358.
+            // The difference is wrapped into -180..180, so going from 359 to 1 degrees gives 2.
             _delta = _actualAngle - _previousAngle;
+            if (_delta > 180.0f) _delta -= 360.0f; else if (_delta < -180.0f) _delta += 360.0f;
             _previousAngle = _actualAngle;
 
             if (!_inProgress)

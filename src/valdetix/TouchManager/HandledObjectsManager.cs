@@ -49,7 +49,7 @@ namespace valdetix.TouchManager
             {
                 // Picks up whatever is under the finger now, even if the touch began elsewhere.
                 _selectable = _handledTransform.GetComponent<Selectable>();
-                if (_selectable != null)
+                if (_selectable != null && !_selectable.TouchManagerIgnored)
                 {
                     if (_handledTransform == _selectable.transform) _selectable.TouchMoved(ttouch, _handledTransform);
                 }

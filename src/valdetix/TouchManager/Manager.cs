@@ -79,8 +79,9 @@ namespace valdetix.TouchManager
 
             for (int i = 0; i < Input.touches.Length; i++)
             {
-                // This expects every live finger to have been registered above. Stationary touches
-                // are not forwarded.
+                // A finger still down when Clear ran is not registered and is skipped until it
+                // lifts. Stationary touches are not forwarded.
+                if (!_touches.ContainsKey(Input.touches[i].fingerId)) continue;
                 TTouch ttouch = _touches[Input.touches[i].fingerId];
                 Touch touch = Input.touches[i];
 

@@ -44,7 +44,7 @@ namespace valdetix.Utils
 		
 		public void PauseCounting()
 		{
-			if (TimerState != State.PAUSED)
+			if (TimerState == State.RUNNING)
 			{
 				TimerState = State.PAUSED;
 				_pauseOffset = Time.realtimeSinceStartup;
@@ -58,7 +58,7 @@ namespace valdetix.Utils
 			_pauseOffset = Time.realtimeSinceStartup;			
 		}
 
-        public void Start()
+        public void Awake()
         {
             TimerState = State.STOPPED;
             ActualTime = 0.0f;
