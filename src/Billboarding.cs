@@ -25,7 +25,7 @@ public class Billboarding : MonoBehaviour
         // A distance of zero or less leaves the position alone.
         if (_distance > 0)
         {
-            Vector3 bPos = Camera.main.transform.position + Camera.main.transform.forward * _distance;
+            Vector3 bPos = _camera.transform.position + _camera.transform.forward * _distance;
             transform.position = bPos;
         }
 

@@ -31,6 +31,8 @@ namespace Audio {
         private IEnumerator _volumeCoroutine;
         private IEnumerator _fadeToZombieMusicCoroutine;
         private AudioClip _actualClip;
+        private float _volumeBeforeFade;
+        private float _fadeFactorBeforeFade;
         #endregion
         
         #region Public Methods
@@ -120,6 +122,15 @@ namespace Audio {
             // clip too.
             if (_audioSource && _audioSource.clip != _actualClip)
             {
+                // A fade still running is replaced, and the volume and speed held before it stay
+                // the ones to return to.
+                if (_fadeToZombieMusicCoroutine != null)
+                    StopCoroutine(_fadeToZombieMusicCoroutine);
+                else
+                {
+                    _volumeBeforeFade = _audioSource.volume;
+                    _fadeFactorBeforeFade = _fadeFactor;
+                }
                 _fadeToZombieMusicCoroutine = FadeToZombieMusicCoroutine();
                 StartForkCoroutine(_fadeToZombieMusicCoroutine);
             }
@@ -128,11 +139,13 @@ namespace Audio {
         void OnLevelWasLoaded(int level)
         {
             // A pending fade is dropped on scene load so it cannot swap the clip after the reset
-            // below.
+            // below; the volume and speed held before it come back.
             if (_fadeToZombieMusicCoroutine != null)
             {
                 StopCoroutine(_fadeToZombieMusicCoroutine);
                 _fadeToZombieMusicCoroutine = null;
+                _expectedVolume = _volumeBeforeFade;
+                _fadeFactor = _fadeFactorBeforeFade;
             }
             
             if (_audioSource == null)
@@ -154,8 +167,8 @@ namespace Audio {
         /// </summary>
         private IEnumerator FadeToZombieMusicCoroutine()
         {
-            float actualVolume = _audioSource.volume;
-            float fadeFactor = _fadeFactor;
+            float actualVolume = _volumeBeforeFade;
+            float fadeFactor = _fadeFactorBeforeFade;
             _expectedVolume = 0f;
             _fadeFactor = 3f;
             

@@ -125,6 +125,11 @@ namespace Colors
         //ZOMBIE COLOR THEME
         private void ZombieThemeFadeIn(int value)
         {
+            if (_zombieThemeFadeOutCoroutine != null)
+            {
+                StopCoroutine(_zombieThemeFadeOutCoroutine);
+                _zombieThemeFadeOutCoroutine = null;
+            }
             _zombieThemeFadeInCoroutine = ZombieThemeFadeInCoroutine();
             StartForkCoroutine(_zombieThemeFadeInCoroutine);
         }

@@ -29,6 +29,8 @@ namespace Common {
 			int shadows = PlayerPrefs.GetInt("SHADOWS_ENABLED");
 			if(shadows == 0)
 				_light.shadows = LightShadows.None;
+			else
+				_light.shadows = LightShadows.Soft;
 			
 			if(!PlayerPrefs.HasKey("MUSIC_ENABLED"))
 				PlayerPrefs.SetInt("MUSIC_ENABLED", 1);

@@ -178,6 +178,7 @@ namespace UI
 			if (_zombieTokenUIMovable)
 			{
 				Destroy(_zombieTokenUIMovable);
+				StopCoroutine(_zombieTokenMovementCoroutine);
 			}
 
 			_zombieTokenUIMovable = (GameObject)Instantiate(Resources.Load("Prefabs/Entities/ZombieTokenUIMovable"));

@@ -251,8 +251,7 @@ namespace UI
         private void MovementTest()
         {
             // A drag ends on the first frame the content stops moving after it has moved. On
-            // phones that also needs no touches, and elsewhere the mouse button must be released
-            // on that same frame.
+            // phones that also needs no touches, and elsewhere the mouse button must be up.
             if (!_movementDetected && _previousPosition != _content.transform.position)
             {
                 _movementDetected = true;
@@ -264,7 +263,7 @@ namespace UI
                     if (Input.touchCount == 0)
                         DragEnd();
                 }
-                else if (Input.GetMouseButtonUp(0))
+                else if (!Input.GetMouseButton(0))
                 {
                     DragEnd();
                 }

@@ -65,10 +65,10 @@ namespace Oblanix.Bg
                 actualAngle -= step;
                 if (actualAngle <= 0)
                 {
-                    // The leftover is zero or negative; it is applied unsigned, which undoes the
-                    // overshoot only for positive angles, e.g. 90 at step 7 overshoots by 8 and
-                    // then turns back by -8.
-                    float delta = actualAngle % 90.0f;
+                    // The leftover is zero or negative; it is applied against the turn's direction
+                    // to undo the overshoot, e.g. 90 at step 7 overshoots by 8 and then turns back
+                    // by -8.
+                    float delta = actualAngle % 90.0f * ((angle > 0) ? 1.0f : -1.0f);
                     gameObject.transform.RotateAround(cube.gameObject.transform.position, new Vector3(0.0f, 1.0f, 0.0f), delta);
                 }
 

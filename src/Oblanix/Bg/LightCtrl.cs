@@ -113,9 +113,10 @@ namespace Oblanix.Bg
 				// Adjust the last step
 				if (actualAngle <= 0.0f)
 				{
-					// actualAngle is now zero or negative, the overshoot; rotating by it undoes
-					// the extra turn, e.g. 90 by steps of 20 overshoots by 10 and turns back 10.
-					float deltaAngle = (actualAngle % 90.0f);
+					// actualAngle is now zero or negative, the overshoot; rotating by it against
+					// the turn's direction undoes the extra turn, e.g. 90 by steps of 20
+					// overshoots by 10 and turns back 10.
+					float deltaAngle = (actualAngle % 90.0f) * (angle > 0.0f ? 1.0f : -1.0f);
 					gameObject.transform.RotateAround(cube.gameObject.transform.position, 
 					                                  new Vector3(0.0f, 1.0f, 0.0f),
 					                                  deltaAngle);

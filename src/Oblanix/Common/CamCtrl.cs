@@ -226,8 +226,8 @@ namespace Oblanix.Common
                 if ((double) actualAngle <= 0.0)
                 {
                     // e.g. angle 90, speed 4: 23 steps turn 92°, leaving -2, so a -2° turn lands
-                    // on 90°.
-                    float num = actualAngle % 90f;
+                    // on 90°; for a negative angle the turn back is positive.
+                    float num = actualAngle % 90f * ((double) angle > 0.0 ? 1f : -1f);
                     this.gameObject.transform.RotateAround(cube.gameObject.transform.position, new Vector3(0.0f, 1f, 0.0f), num);
                 }
                 yield return (object) null;

@@ -56,7 +56,9 @@ namespace UI.Collection
 			}
 			else
 			{
+				// The purchase plays its own click.
 				ProcessBuyForMoneyButton();
+				return;
 			}
 				
 			SfxCtrl.Play("ButtonClick");

@@ -272,7 +272,9 @@ namespace Oblanix.Entities.Characters
             if(!_movementTouchEnabled) {
                 // With movement touch disabled, only the first touch moves the figure; the voice
                 // timer starts from the first touch in every case.
+                _movementTouchEnabled = true;
                 ProcessMovementTouch(touchType);
+                _movementTouchEnabled = false;
             }
             _nextMovementStartSfxTime = Time.timeSinceLevelLoad + UnityEngine.Random.Range(_movementStartSfxDelayMin, _movementStartSfxDelayMax);
         }
@@ -376,7 +378,7 @@ namespace Oblanix.Entities.Characters
             float angle = 90 , step= 25 , actualStep = 0;
             while(angle > 0){
                 if(angle < step){
-                    actualStep = step - angle;
+                    actualStep = angle;
                     angle = 0;
                 }
                 else{
@@ -1045,9 +1047,10 @@ namespace Oblanix.Entities.Characters
                 cube.gameObject.transform.position.y + (cube.CubeCollider.bounds.size.y * 0.5f),
                 cube.gameObject.transform.position.z);
 
-            // The yaw is rounded down to a multiple of 10 degrees to remove drift from the lerped
-            // turns, for example 93.4 becomes 90.
+            // The yaw is rounded to the nearest multiple of 10 degrees to remove drift from the
+            // lerped turns, for example 93.4 and 89.9 become 90.
             float remnant = _characterObj.transform.eulerAngles.y % 10.0f;
+            if(remnant > 5.0f) remnant -= 10.0f;
             _characterObj.transform.eulerAngles = new Vector3(_characterObj.transform.eulerAngles.x, _characterObj.transform.eulerAngles.y - remnant, _characterObj.transform.eulerAngles.z);
         }
 

@@ -84,8 +84,10 @@ namespace Oblanix.Playground.Cubes
 			if (isPaused)
 			{
 				// _inPauseTime holds the coroutine start time, so this turns it into the seconds
-				// already waited; e.g. started at 10 s, paused at 10.3 s gives 0.3 s.
-				_inPauseTime = (Time.timeSinceLevelLoad - _inPauseTime);
+				// already waited; e.g. started at 10 s, paused at 10.3 s gives 0.3 s. A drop
+				// that has already made its copy keeps 0 and makes none on resume.
+				if (_generateNextCubeCoroutine != null)
+					_inPauseTime = (Time.timeSinceLevelLoad - _inPauseTime);
 
 				StopGenerateNextCubeCoroutine();
 			}
@@ -181,6 +183,9 @@ namespace Oblanix.Playground.Cubes
 
 			// Registered so the segment's collider list holds the new drop.
 			SegmentScript.AddCube(rainScript);
+
+			_generateNextCubeCoroutine = null;
+			_inPauseTime = 0.0f;
 		}
 		#endregion
 	}

@@ -155,11 +155,15 @@ namespace Oblanix.Playground.Cubes
 
 			if (isPaused)
 			{
-				// Stop the volatile coroutine
-				StopCoroutine(_volatileCoroutine);
-				_volatileCoroutine = null;
+				// Stop the volatile coroutine; once the cube is hidden it only waits to destroy,
+				// so it runs on.
+				if (renderer.enabled)
+				{
+					StopCoroutine(_volatileCoroutine);
+					_volatileCoroutine = null;
+				}
 			}
-			else if (_volatileActivated)
+			else if (_volatileActivated && _volatileCoroutine == null)
 			{
 				// Resuming restarts the full delay rather than the time left.
 				_activeTime = Time.timeSinceLevelLoad;
