@@ -89,7 +89,7 @@ namespace valdetix.Common
         {
             // Looks up by Id, so two players sharing an Id make the rotation land on the first of
             // them; before Start sets _actualPlayer this call fails.
-            int actualId = IndexOfActuallayer();
+            int actualId = IndexOfActualPlayer();
 
             bool changed = false;
             Player prevPlayer = null;
@@ -135,8 +135,7 @@ namespace valdetix.Common
 
         private void CreateDefaultPlayer()
         {
-            Player player1 = new Player();
-            Players.Add(player1);
+            Players.Add(new Player());
         }
 
         private void InitAllPlayers()
@@ -147,7 +146,7 @@ namespace valdetix.Common
             }
         }
 
-        private int IndexOfActuallayer()
+        private int IndexOfActualPlayer()
         {
             return Players.FindIndex(delegate(Player item) { return item.Id == _actualPlayer.Id; });
         }

@@ -89,10 +89,8 @@ namespace valdetix.Ctrl
 
             public virtual IEnumerator DoActionCoroutine(GameCtrl controller)
             {
-                bool waitOneFrame = false;
                 // Never yields, so the default coroutine step finishes in the same frame.
-                if (waitOneFrame)
-                    yield return null;
+                yield break;
             }
 
             public virtual GCResult DoActionAfterCoroutine(GameCtrl controller) { return null; }
@@ -137,7 +135,7 @@ namespace valdetix.Ctrl
 
         public GCAction ActualAction { get; private set; }
 
-        private static GameCtrl _gameState = null;
+        private static GameCtrl _gameCtrl = null;
 
         /// <summary>
         /// Finds the controller by scene path once and caches it; if none is found the action is
@@ -145,18 +143,18 @@ namespace valdetix.Ctrl
         /// </summary>
         public static void Push(GCAction action)
         {
-            if (_gameState == null)
+            if (_gameCtrl == null)
             {
                 GameObject go = GameObject.Find(valdetix.Config.EDITOR_PATH_GAMECONTROLLER);
                 if (go)
                 {
-                    _gameState = go.GetComponent<GameCtrl>();
+                    _gameCtrl = go.GetComponent<GameCtrl>();
                 }
             }
 
-            if (_gameState)
+            if (_gameCtrl)
             {
-                _gameState.PushAction(action);
+                _gameCtrl.PushAction(action);
             }
         }
 
@@ -226,8 +224,8 @@ namespace valdetix.Ctrl
 
             if (action.UseCoroutine)
             {
-                action.SetOnCoroutineStartHandler(new GCAction.OnCoroutineStartHandler(OnActionCoroutineStart));
-                action.SetOnCoroutineEndHandler(new GCAction.OnCoroutineEndHandler(OnActionCoroutineEnd));
+                action.SetOnCoroutineStartHandler(OnActionCoroutineStart);
+                action.SetOnCoroutineEndHandler(OnActionCoroutineEnd);
 
                 ActualAction = action;
 
@@ -258,9 +256,9 @@ namespace valdetix.Ctrl
             // the rest over and chains the next when it finishes.
             if (action.GetPrioritizedActionsOnEnd() != null && action.GetPrioritizedActionsOnEnd().Count > 0)
             {
-                GCAction tmp = action.GetPrioritizedActionsOnEnd()[0];
-                for (int i = 1; i < action.GetPrioritizedActionsOnEnd().Count; i++) tmp.AddPrioritizedActionOnEnd(action.GetPrioritizedActionsOnEnd()[i]);
-                StartForkCoroutine(ExecuteActionCoroutine(tmp));
+                GCAction next = action.GetPrioritizedActionsOnEnd()[0];
+                for (int i = 1; i < action.GetPrioritizedActionsOnEnd().Count; i++) next.AddPrioritizedActionOnEnd(action.GetPrioritizedActionsOnEnd()[i]);
+                StartForkCoroutine(ExecuteActionCoroutine(next));
                 action.GetPrioritizedActionsOnEnd().Clear();
             }
             else
@@ -274,9 +272,9 @@ namespace valdetix.Ctrl
                     // When the action is last in the queue, nothing further is started.
                     if (indexActual < _queue.Count - 1)
                     {
-                        GCAction actionTmp = _queue[indexActual + 1];
+                        GCAction nextAction = _queue[indexActual + 1];
                         _queue.RemoveAt(indexActual + 1);
-                        StartForkCoroutine(ExecuteActionCoroutine(actionTmp));
+                        StartForkCoroutine(ExecuteActionCoroutine(nextAction));
                     }
                 }
             }

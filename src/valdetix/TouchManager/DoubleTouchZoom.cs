@@ -153,9 +153,7 @@ namespace valdetix.TouchManager
 
             // The distance is measured in the units of ActualPosition, which Manager fills from
             // screen positions.
-            float pinchDistance = Vector2.Distance(t1.ActualPosition, t2.ActualPosition);
-
-            return pinchDistance;
+            return Vector2.Distance(t1.ActualPosition, t2.ActualPosition);
         }
     }
 }

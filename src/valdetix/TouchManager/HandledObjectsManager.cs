@@ -97,8 +97,7 @@ namespace valdetix.TouchManager
         /// </summary>
         protected virtual Transform RayCast(Vector2 touchPos, ref List<RaycastHit> allHits)
         {
-            Vector2 pos = touchPos;
-            Ray ray = _camera.ScreenPointToRay(pos);
+            Ray ray = _camera.ScreenPointToRay(touchPos);
             allHits = new List<RaycastHit>(Physics.RaycastAll(ray));
 
             ApplyRaycastPriorities(ref allHits);

@@ -79,10 +79,8 @@ namespace valdetix.TouchManager
         {
             get 
             {
-                Vector2 actual = _actualPos;
-                Vector2 startPos = _startingPos;
-                return Mathf.Atan2(actual.y - startPos.y, 
-                    actual.x - startPos.x) * 180f / Mathf.PI;
+                return Mathf.Atan2(_actualPos.y - _startingPos.y, 
+                    _actualPos.x - _startingPos.x) * Mathf.Rad2Deg;
             }
         }
 

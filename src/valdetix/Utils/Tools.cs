@@ -8,7 +8,7 @@ namespace valdetix.Utils
 		public static float Round(float value, int digits)
 		{
 			// With digits 2, 3.14159 * 100 rounds to 314, which gives 3.14.
-			float mult = Mathf.Pow(10.0f, (float)digits);
+			float mult = Mathf.Pow(10.0f, digits);
 		    return Mathf.Round(value * mult) / mult;
 		}
 
@@ -17,7 +17,7 @@ namespace valdetix.Utils
 			string converted = string.Empty;
 			// Below 1000 this returns an empty string. The decimal is truncated, not rounded: 1250
 			// gives "1.2K".
-			if (value >= (1000.0f))
+			if (value >= 1000.0f)
 			{
 				converted = string.Empty + (int)(value / 1000.0f);
 				string decimals = string.Empty + (int)((value % 1000.0f) / 100.0f);
