@@ -67,7 +67,7 @@ namespace UI
 			// what was added.
 			if (!_messagesRegistered)
 			{
-				MessengerGlobal<TouchHandler.TouchType>.AddListener("FIRST_TOUCH_PERFORMED", FirtsTouchHandled);
+				MessengerGlobal<TouchHandler.TouchType>.AddListener("FIRST_TOUCH_PERFORMED", FirstTouchHandled);
 				MessengerGlobal<int,float>.AddListener("Oblanix.Entities.Characters.Character.MSG_TELEPORT_ACTION_STARTED", OnTeleportActionStart);
 				MessengerGlobal<Oblanix.Entities.Characters.Character, int>.AddListener("Oblanix.Entities.Characters.Character.TELEPORT_ACTION_ENDED", OnTeleportActionEnd);
 				MessengerGlobal<Oblanix.Entities.Characters.Character>.AddListener("CHARACTER_DEATH_EVENT_START", OnCharacterDeathStart);
@@ -98,7 +98,7 @@ namespace UI
 			}
 			if (_messagesRegistered)
 			{
-				MessengerGlobal<TouchHandler.TouchType>.RemoveListener("FIRST_TOUCH_PERFORMED", FirtsTouchHandled);
+				MessengerGlobal<TouchHandler.TouchType>.RemoveListener("FIRST_TOUCH_PERFORMED", FirstTouchHandled);
 				MessengerGlobal<int,float>.RemoveListener("Oblanix.Entities.Characters.Character.MSG_TELEPORT_ACTION_STARTED", OnTeleportActionStart);
 				MessengerGlobal<Oblanix.Entities.Characters.Character, int>.RemoveListener("Oblanix.Entities.Characters.Character.TELEPORT_ACTION_ENDED", OnTeleportActionEnd);
 				MessengerGlobal<Oblanix.Entities.Characters.Character>.RemoveListener("CHARACTER_DEATH_EVENT_START", OnCharacterDeathStart);
@@ -138,7 +138,7 @@ namespace UI
 		}
 
 
-		private void FirtsTouchHandled(TouchHandler.TouchType touchType)
+		private void FirstTouchHandled(TouchHandler.TouchType touchType)
 		{
 			_firstTouchPerformed = true;
 			ShowAllButtons();

@@ -19,7 +19,7 @@ namespace Oblanix.Common
         private TouchInfo _touchInfo;
 		private bool _doCrazyTouch = false;
 
-        private int MAX_TOUCH_DISTANCE;
+        private int _maxTouchDistance;
         
         public enum TouchType
         {
@@ -53,13 +53,13 @@ namespace Oblanix.Common
             
             public float Angle()
             {
-                Vector2 a = PointerStartPosition - ObjectPosition;
-                Vector2 b = PointerActualPosition - ObjectPosition;
+                Vector2 startOffset = PointerStartPosition - ObjectPosition;
+                Vector2 endOffset = PointerActualPosition - ObjectPosition;
                 
                 // Both vectors are taken from ObjectPosition, which Reset sets to the press point,
-                // so a is zero and its Atan2 term is 0; the result is the bearing of the end point
-                // from the press point, clockwise from screen up.
-                float angle = Mathf.Atan2(b.x, b.y) - Mathf.Atan2(a.x, a.y);
+                // so startOffset is zero and its Atan2 term is 0; the result is the bearing of the
+                // end point from the press point, clockwise from screen up.
+                float angle = Mathf.Atan2(endOffset.x, endOffset.y) - Mathf.Atan2(startOffset.x, startOffset.y);
 
                 // Atan2 differences lie in (-2π, 2π); adding 2π maps negatives into [0, 2π), e.g.
                 // -π/2 (a leftward swipe) becomes 3π/2, i.e. 270 degrees.
@@ -88,7 +88,7 @@ namespace Oblanix.Common
         {
             // Threshold scales with screen height: on a 1920-pixel-high screen, 1920 * 0.07 =
             // 134.4, truncated to 134 pixels.
-            MAX_TOUCH_DISTANCE = (int)(Screen.height * 0.07f);
+            _maxTouchDistance = (int)(Screen.height * 0.07f);
             FirstTouchPerformed = false;
         }
         
@@ -125,24 +125,24 @@ namespace Oblanix.Common
 
 		public void PointerDown(BaseEventData data)
 		{
-		    var ped = (data as PointerEventData);
-		    _touchInfo.Reset(ped, this.gameObject);
+		    var pointerData = data as PointerEventData;
+		    _touchInfo.Reset(pointerData, this.gameObject);
 
 		    SendPointerDownMessages();
 		}
 
 		public void PointerUp(BaseEventData data)
 		{
-		    var ped = (data as PointerEventData);
-		    _touchInfo.Update(ped);
+		    var pointerData = data as PointerEventData;
+		    _touchInfo.Update(pointerData);
             
 		    SendPointerUpMessages();
 		}
 		
 		public void Drag(BaseEventData data)
 		{
-		    var ped = (data as PointerEventData);
-		    _touchInfo.Update(ped);
+		    var pointerData = data as PointerEventData;
+		    _touchInfo.Update(pointerData);
 		}
 		
 		private TouchType IdentifyTouchType(float angle)
@@ -150,7 +150,7 @@ namespace Oblanix.Common
             var distance = Vector2.Distance(_touchInfo.PointerStartPosition, _touchInfo.PointerActualPosition);
 
             // Any movement shorter than the threshold counts as a tap, whatever its angle.
-            if(distance < MAX_TOUCH_DISTANCE)
+            if(distance < _maxTouchDistance)
                 return TouchType.TOUCH;
             else if((angle > 315f && angle <= 360f) || (angle >= 0f && angle <= 45f))
             {

@@ -14,8 +14,8 @@ namespace Oblanix.Common
         {
             // A tiny radius makes the overlap test approximate a point query at the given
             // position.
-            float _SphereSize = 0.0001f;
-            return Intersections(position, _SphereSize);
+            float sphereSize = 0.0001f;
+            return Intersections(position, sphereSize);
         }
 	}
 }

@@ -15,7 +15,7 @@ namespace Oblanix.Entities.Characters
             // Rather than acting on the collider that triggered the event, all colliders
             // overlapping the body sphere are rechecked, so the first one in the returned order
             // carrying ColliderData decides the outcome.
-            var colls = Physics.OverlapSphere((_character.BodyCollider).gameObject.transform.position, _character.BodyCollider.radius);
+            var colls = Physics.OverlapSphere(_character.BodyCollider.gameObject.transform.position, _character.BodyCollider.radius);
             ColliderData colliderData = null;
             
             for(int i=0; i<colls.Length; i++)
@@ -31,8 +31,8 @@ namespace Oblanix.Entities.Characters
                     if(_character.IsImmortal)
                         return;
                         
-                    var character = _character.CharacterModelObj.transform.position;
-                    MessengerGlobal<ColliderData, Vector3>.Broadcast("CHARACTER_KILLER_BY_KILLER_OBJECT", colliderData, character);
+                    var characterPosition = _character.CharacterModelObj.transform.position;
+                    MessengerGlobal<ColliderData, Vector3>.Broadcast("CHARACTER_KILLER_BY_KILLER_OBJECT", colliderData, characterPosition);
                     return;
                 }
                 if(colliderData.Collectable)

@@ -172,16 +172,14 @@ namespace Oblanix.Entities.Characters
                 _liveSegments.Clear();
             }
 
-            // The list created here is replaced straight away, so the copy shares the original's
-            // segment list and keeps receiving the same updates.
-            _liveSegments = new List<Segment>();
+            // The copy shares the original's segment list and keeps receiving the same updates.
             _liveSegments = character.LiveSegments;
         }
 
         protected virtual void AddMessages() {
             MessengerGlobal<TouchHandler.TouchType>.AddListener("TOUCH_HANDLED", TouchHandled);
             MessengerGlobal<Vector3>.AddListener("TOUCH_BEGAN", TouchBegan);
-            MessengerGlobal<TouchHandler.TouchType>.AddListener("FIRST_TOUCH_PERFORMED", FirtsTouchHandled);
+            MessengerGlobal<TouchHandler.TouchType>.AddListener("FIRST_TOUCH_PERFORMED", FirstTouchHandled);
             MessengerGlobal<VolatileCube>.AddListener("VOLATILE_DISAPPEAR", VolatileDisappear);
             MessengerGlobal<Character, string, bool>.AddListener("CHARACTER_ANIMATION_TRIGGER_FIRED", AnimationTriggerFired);
             MessengerGlobal<float, float, float>.AddListener("TIME_SCALE", SetExpectedTimeScale);
@@ -198,7 +196,7 @@ namespace Oblanix.Entities.Characters
         protected virtual void RemoveMessages() {
             MessengerGlobal<TouchHandler.TouchType>.RemoveListener("TOUCH_HANDLED", TouchHandled);
             MessengerGlobal<Vector3>.RemoveListener("TOUCH_BEGAN", TouchBegan);
-            MessengerGlobal<TouchHandler.TouchType>.RemoveListener("FIRST_TOUCH_PERFORMED", FirtsTouchHandled);
+            MessengerGlobal<TouchHandler.TouchType>.RemoveListener("FIRST_TOUCH_PERFORMED", FirstTouchHandled);
             MessengerGlobal<VolatileCube>.RemoveListener("VOLATILE_DISAPPEAR", VolatileDisappear);
             MessengerGlobal<Character, string, bool>.RemoveListener("CHARACTER_ANIMATION_TRIGGER_FIRED", AnimationTriggerFired);
             MessengerGlobal<float, float, float>.RemoveListener("TIME_SCALE", SetExpectedTimeScale);
@@ -328,11 +326,10 @@ namespace Oblanix.Entities.Characters
 
             MessengerGlobal<Character>.Broadcast("CHARACTER_IDLE_BEGAN", this);          
 
-            ColliderData fc = null;
-            fc = FloorTest(gameObject);
+            ColliderData floorData = FloorTest(gameObject);
 
-            if(fc != null) {
-                ProcesssFloorCollision(fc);
+            if(floorData != null) {
+                ProcessFloorCollision(floorData);
                 if(_unhandledTouch) {
                     _unhandledTouch = false; 
                     ProcessMovementTouch(_unhandledTouchType);
@@ -396,9 +393,9 @@ namespace Oblanix.Entities.Characters
             GameObject deathParticles = (GameObject)Instantiate(Resources.Load("Prefabs/Particles/DeathParticles")); 
             deathParticles.transform.position = characterPosition;
             ParticleSystem particles = deathParticles.GetComponentInChildren<ParticleSystem>();
-            Renderer r = particles.GetComponent<Renderer>();
+            Renderer particlesRenderer = particles.GetComponent<Renderer>();
             // Setting sharedMaterial changes the colour for every user of that material.
-            r.sharedMaterial.color = DeathParticlesColor;
+            particlesRenderer.sharedMaterial.color = DeathParticlesColor;
             Audio.SfxCtrl.Play("Death_1");
             DisableVisualRenderers();
             particles.Play();
@@ -450,7 +447,7 @@ namespace Oblanix.Entities.Characters
             _actualSegmentScript = _actualSegmentObj.GetComponentInChildren<Segment>();
             _animator = _characterObj.GetComponent<Animator>();
 
-            _characterObjParent = GameObject.Find("GObjects/Characters").gameObject;
+            _characterObjParent = GameObject.Find("GObjects/Characters");
 
             // A zombie starts flattened to zero height and grows back up; teleports stay blocked
             // until the wake-up ends and ZombieWakeUpInProgress clears.
@@ -707,7 +704,7 @@ namespace Oblanix.Entities.Characters
             ProcessTouchBegan(position);
         }
 
-        private void FirtsTouchHandled(TouchHandler.TouchType touchType) {
+        private void FirstTouchHandled(TouchHandler.TouchType touchType) {
             ProcessFirstTouch(touchType);
         }
 
@@ -745,8 +742,8 @@ namespace Oblanix.Entities.Characters
 
             if(modelName != _characterObj.name) {
                 Character newChar = CreateCharacterReplacement(modelName);
-                PlayerCharacter pC = newChar.CharacterObj.GetComponentInChildren<PlayerCharacter>();
-                pC.ChangedFromGame = true;
+                PlayerCharacter playerCharacter = newChar.CharacterObj.GetComponentInChildren<PlayerCharacter>();
+                playerCharacter.ChangedFromGame = true;
                 Destroy(_characterObj);
             }
         }
@@ -787,11 +784,11 @@ namespace Oblanix.Entities.Characters
             }
         }
 
-        private void AnimationTriggerFired(Character character, string triggerName, bool identifyMovementAutomaticaly) {
+        private void AnimationTriggerFired(Character character, string triggerName, bool identifyMovementAutomatically) {
             if(character != this) {
                 return;
             }
-            if(identifyMovementAutomaticaly) {
+            if(identifyMovementAutomatically) {
                 SetAnimationTrigger(IdentityAnimation(TouchHandler.TouchType.TOUCH)); 
             }
             else {
@@ -970,7 +967,7 @@ namespace Oblanix.Entities.Characters
             return false;
         }
 
-        private void ProcesssFloorCollision(ColliderData colliderData) {
+        private void ProcessFloorCollision(ColliderData colliderData) {
             ActivateDock(colliderData.Cube);
             ForwardVectorTest(colliderData.Cube);
         }
@@ -982,10 +979,9 @@ namespace Oblanix.Entities.Characters
                 return;
             }
             _actualSegmentObj = cube.SegmentObj;
-            _actualSegmentScript = _actualSegmentObj.GetComponentInChildren<Segment>() as Segment;
+            _actualSegmentScript = _actualSegmentObj.GetComponentInChildren<Segment>();
 
-            GameObject actualSegment = cube.SegmentObj;
-            Vector3 actualCubeSegmentForward = actualSegment.transform.forward;
+            Vector3 actualCubeSegmentForward = cube.SegmentObj.transform.forward;
             Vector3 charForward = transform.forward;
 
             if(actualCubeSegmentForward != charForward) {

@@ -256,12 +256,12 @@ namespace Oblanix.Playground.Cubes
          
             // Reduces the full type name to its last dotted part, so Oblanix.Playground.Cubes.Coin
             // becomes Coin, the child name looked up in the container.
-            string toSearch = string.Empty + GetType();
-            for (; toSearch.IndexOf(".") != -1; toSearch = toSearch.Substring(toSearch.IndexOf(".") + 1))
-            { }
-            GameObject toInstantiate = materialsContainer.transform.Find(toSearch).gameObject;
+            string toSearch = GetType().ToString();
+            while (toSearch.IndexOf(".") != -1)
+                toSearch = toSearch.Substring(toSearch.IndexOf(".") + 1);
+            GameObject materialObj = materialsContainer.transform.Find(toSearch).gameObject;
 
-            Material mat = toInstantiate.renderer.sharedMaterial;
+            Material mat = materialObj.renderer.sharedMaterial;
             // The container is destroyed even when passed in by the caller, so it cannot serve a
             // second call.
             DestroyImmediate(materialsContainer);

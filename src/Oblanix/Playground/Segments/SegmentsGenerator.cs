@@ -127,23 +127,23 @@ namespace Oblanix.Playground.Segments
 			}
 
             // Create segment
-            GameObject s = Instantiate(segmentGO);
+            GameObject segmentObj = Instantiate(segmentGO);
 			// Removes the clone suffix from the instance name; renames on the object are handled
 			// by RemoveCloneFromName.
-			RemoveCloneFromName(s);
-			s.transform.parent = gameObject.transform;
+			RemoveCloneFromName(segmentObj);
+			segmentObj.transform.parent = gameObject.transform;
 			
 			// Set the position
 
 			_oldSegmentContainer = _newSegmentContainer;
-			_newSegmentContainer = s;
+			_newSegmentContainer = segmentObj;
 			_generatedSegmentsCount++;
 
 			Vector3 position = Vector3.zero;
 			
 			if (_oldSegmentContainer != null)
 			{
-				s.transform.forward = _oldSegmentContainer.transform.forward;
+				segmentObj.transform.forward = _oldSegmentContainer.transform.forward;
 
 				Vector3 forward = _oldSegmentContainer.transform.forward;
 				
@@ -192,7 +192,7 @@ namespace Oblanix.Playground.Segments
 						
 						// Rotates around the new piece's own position, so its start stays attached
 						// where it was placed.
-						_newSegmentContainer.gameObject.transform.RotateAround(_newSegmentContainer.transform.position, new Vector3(0, 1, 0), 90 * _rotationIndex);
+						_newSegmentContainer.transform.RotateAround(_newSegmentContainer.transform.position, new Vector3(0, 1, 0), 90 * _rotationIndex);
 						_rotationIndex *= -1f;
 						
 						_skipNextRotation = true;

@@ -72,8 +72,7 @@ namespace Oblanix.Entities.ExplicitActions.Movements
             float touchHandledDelta = Mathf.Abs(_touchHandledCountdown);
             // With no touch the stored value is -999, so the test fails unless the allowed delta
             // is 999 or more.
-            bool _success = touchHandledDelta <= _allowedTimeDelta;
-            return _success;
+            return touchHandledDelta <= _allowedTimeDelta;
         }
         // ===========================================================
         // Private Methods
@@ -83,9 +82,7 @@ namespace Oblanix.Entities.ExplicitActions.Movements
         {
             // Checked on every read of AnimationsForExecute, so the chosen list can change if a
             // touch lands between calls.
-            bool success = CountdownValidationTest();
-
-            if (!success) return FailAnimationsList;
+            if (!CountdownValidationTest()) return FailAnimationsList;
 
             return SuccessAnimationsList;            
         }

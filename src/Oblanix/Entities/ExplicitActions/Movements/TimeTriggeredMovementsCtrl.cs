@@ -32,12 +32,12 @@ namespace Oblanix.Entities.ExplicitActions.Movements
             // =======================================
             // Movements processing
             // =======================================
-            if (this._timeTrigerredMovements == null)
-                this._timeTrigerredMovements = new List<TimeTriggeredMovement>();
+            if (this._timeTriggeredMovements == null)
+                this._timeTriggeredMovements = new List<TimeTriggeredMovement>();
 
             // Duplicates are not checked; a movement added twice stays in the list after its first
             // touch.
-            this._timeTrigerredMovements.Add(timeTriggeredMovement);
+            this._timeTriggeredMovements.Add(timeTriggeredMovement);
         }
 
         public void UnregisterMessages()
@@ -59,27 +59,27 @@ namespace Oblanix.Entities.ExplicitActions.Movements
         {
             // Guards touches that arrive after UnregisterMessages and a new registration reset
             // nothing.
-            if (this._timeTrigerredMovements == null)
-                this._timeTrigerredMovements = new List<TimeTriggeredMovement>();
+            if (this._timeTriggeredMovements == null)
+                this._timeTriggeredMovements = new List<TimeTriggeredMovement>();
 
-            if (this._timeTrigerredMovements.Count == 0)
+            if (this._timeTriggeredMovements.Count == 0)
                 return;
 
-            float minor = float.MaxValue;
+            float earliestStartTime = float.MaxValue;
             TimeTriggeredMovement toProcessMovement = null;
 
-            for (int i = 0; i < _timeTrigerredMovements.Count; i++)
+            for (int i = 0; i < _timeTriggeredMovements.Count; i++)
             {
                 // A strict less-than means that on equal start times the movement registered first
                 // wins.
-                if (this._timeTrigerredMovements[i].Countdown.StartTime < minor)
+                if (this._timeTriggeredMovements[i].Countdown.StartTime < earliestStartTime)
                 {
                     // Movements whose countdown is not running are skipped but left in the list
                     // for later touches.
-                    if (this._timeTrigerredMovements[i].Countdown.InProgress)
+                    if (this._timeTriggeredMovements[i].Countdown.InProgress)
                     {
-                        minor = this._timeTrigerredMovements[i].Countdown.StartTime;
-                        toProcessMovement = this._timeTrigerredMovements[i];
+                        earliestStartTime = this._timeTriggeredMovements[i].Countdown.StartTime;
+                        toProcessMovement = this._timeTriggeredMovements[i];
                     }
                 }
             }
@@ -88,11 +88,11 @@ namespace Oblanix.Entities.ExplicitActions.Movements
             {
                 toProcessMovement.TouchHandled(touchType);
                 // Removed after one touch, so each movement can be judged only once.
-                _timeTrigerredMovements.Remove(toProcessMovement);
+                _timeTriggeredMovements.Remove(toProcessMovement);
             }
         }
 
-        private List<TimeTriggeredMovement> _timeTrigerredMovements;
+        private List<TimeTriggeredMovement> _timeTriggeredMovements;
         private bool _messageRegistered = false;
     }
 }
