@@ -25,8 +25,7 @@ public class Billboarding : MonoBehaviour
         // A distance of zero or less leaves the position alone.
         if (_distance > 0)
         {
-            Vector3 bPos = _camera.transform.position + _camera.transform.forward * _distance;
-            transform.position = bPos;
+            transform.position = _camera.transform.position + _camera.transform.forward * _distance;
         }
 
         transform.LookAt(transform.position + this._camera.transform.rotation * Vector3.forward,

@@ -29,7 +29,7 @@ namespace Audio {
         private float _fadeFactor = 5f;
         
         private IEnumerator _volumeCoroutine;
-        private IEnumerator _fadeToZombieMusicCoroutine;
+        private IEnumerator _clipFadeCoroutine;
         private AudioClip _actualClip;
         private float _volumeBeforeFade;
         private float _fadeFactorBeforeFade;
@@ -124,15 +124,15 @@ namespace Audio {
             {
                 // A fade still running is replaced, and the volume and speed held before it stay
                 // the ones to return to.
-                if (_fadeToZombieMusicCoroutine != null)
-                    StopCoroutine(_fadeToZombieMusicCoroutine);
+                if (_clipFadeCoroutine != null)
+                    StopCoroutine(_clipFadeCoroutine);
                 else
                 {
                     _volumeBeforeFade = _audioSource.volume;
                     _fadeFactorBeforeFade = _fadeFactor;
                 }
-                _fadeToZombieMusicCoroutine = FadeToZombieMusicCoroutine();
-                StartForkCoroutine(_fadeToZombieMusicCoroutine);
+                _clipFadeCoroutine = FadeToActualClipCoroutine();
+                StartForkCoroutine(_clipFadeCoroutine);
             }
         }
 
@@ -140,10 +140,10 @@ namespace Audio {
         {
             // A pending fade is dropped on scene load so it cannot swap the clip after the reset
             // below; the volume and speed held before it come back.
-            if (_fadeToZombieMusicCoroutine != null)
+            if (_clipFadeCoroutine != null)
             {
-                StopCoroutine(_fadeToZombieMusicCoroutine);
-                _fadeToZombieMusicCoroutine = null;
+                StopCoroutine(_clipFadeCoroutine);
+                _clipFadeCoroutine = null;
                 _expectedVolume = _volumeBeforeFade;
                 _fadeFactor = _fadeFactorBeforeFade;
             }
@@ -165,7 +165,7 @@ namespace Audio {
         /// Fades out, swaps the clip, fades back in to the volume held before, then restores the
         /// fade speed.
         /// </summary>
-        private IEnumerator FadeToZombieMusicCoroutine()
+        private IEnumerator FadeToActualClipCoroutine()
         {
             float actualVolume = _volumeBeforeFade;
             float fadeFactor = _fadeFactorBeforeFade;
@@ -186,7 +186,7 @@ namespace Audio {
             
             _fadeFactor = fadeFactor;
 
-            _fadeToZombieMusicCoroutine = null;
+            _clipFadeCoroutine = null;
 
         }
         #endregion

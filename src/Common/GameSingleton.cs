@@ -75,10 +75,7 @@ namespace Common
 		
 		public bool ZombieModeAvailable {
 			get {
-				if(PlayerPrefs.HasKey("ZOMBIE_TOKENS") && PlayerPrefs.GetInt("ZOMBIE_TOKENS") > 0)
-					return true;
-				else
-					return false;
+				return PlayerPrefs.HasKey("ZOMBIE_TOKENS") && PlayerPrefs.GetInt("ZOMBIE_TOKENS") > 0;
 			}
 		}
 		
@@ -88,8 +85,8 @@ namespace Common
 				PlayerPrefs.SetInt("ZOMBIE_TOKENS", 1);
 			else
 			{
-				int t = PlayerPrefs.GetInt("ZOMBIE_TOKENS");
-				PlayerPrefs.SetInt("ZOMBIE_TOKENS", t + 1);
+				int tokens = PlayerPrefs.GetInt("ZOMBIE_TOKENS");
+				PlayerPrefs.SetInt("ZOMBIE_TOKENS", tokens + 1);
 			}
 		}
 		
@@ -98,13 +95,13 @@ namespace Common
 			if(!PlayerPrefs.HasKey("ZOMBIE_TOKENS"))
 				return false;
 			
-			int t = PlayerPrefs.GetInt("ZOMBIE_TOKENS");
-			if(t == 0)
+			int tokens = PlayerPrefs.GetInt("ZOMBIE_TOKENS");
+			if(tokens == 0)
 				return false;
 			
-			if(t > 0)
+			if(tokens > 0)
 			{
-				PlayerPrefs.SetInt("ZOMBIE_TOKENS", t - 1);
+				PlayerPrefs.SetInt("ZOMBIE_TOKENS", tokens - 1);
 				return true;
 			}
 			

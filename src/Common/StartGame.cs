@@ -44,10 +44,10 @@ namespace Common {
 				MusicCtrl.Instance.Play();
 			}
 			
-			InternetReachability.ProcessTest(test);
+			InternetReachability.ProcessTest(InternetReachabilityTested);
 		}
 		
-		private void test(bool value)
+		private void InternetReachabilityTested(bool reachable)
 		{
 		}
 	}

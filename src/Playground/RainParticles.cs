@@ -7,15 +7,15 @@ namespace Playground
     {
         private float _startingTime;
 
-        private void Start() => this._startingTime = Time.timeSinceLevelLoad;
+        private void Start() => _startingTime = Time.timeSinceLevelLoad;
 
         private void Update()
         {
             // Level time follows Time.timeScale, so the object is removed once more than two
             // scaled seconds have passed since Start.
-            if ((double) Time.timeSinceLevelLoad - (double) this._startingTime <= 2.0)
+            if (Time.timeSinceLevelLoad - _startingTime <= 2f)
                 return;
-            Destroy(this.gameObject);
+            Destroy(gameObject);
         }
     }
 }

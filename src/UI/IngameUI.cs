@@ -31,7 +31,7 @@ namespace UI
 		private int _movesCountValue = 0;
 		private int _bestMovesCountValue = 0;
 		
-		private bool _newRecordMsgSend = false;
+		private bool _newRecordMsgSent = false;
 		
 		private PlayerCharacter _playerCharacter = null;
 		
@@ -224,11 +224,11 @@ namespace UI
 		{
 			// The record check runs before adding the increment, so it compares the previous
 			// score. It fires at most once per panel, and never when no best score is stored.
-			if ((!_newRecordMsgSend) && (_movesCountValue >= _bestMovesCountValue) && (PlayerPrefs.GetInt("BEST_SCORE") > 0))
+			if ((!_newRecordMsgSent) && (_movesCountValue >= _bestMovesCountValue) && (PlayerPrefs.GetInt("BEST_SCORE") > 0))
 			{
 				MessengerGlobal<int>.Broadcast("NEW_RECORD_ACHIEVED", _bestMovesCountValue);
 				PanelAnimator.SetTrigger("NewRecordAchieved");
-				_newRecordMsgSend = true;
+				_newRecordMsgSent = true;
 			}
 			else if (forcedStartAnimation)
 			{

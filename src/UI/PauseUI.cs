@@ -83,8 +83,7 @@ namespace UI
 			base.OnShowStart();
 			// The buttons are shown only when the player character is not a zombie and no zombie
 			// token has been used since this panel was created.
-			bool extstatus = ! GameSingleton.Instance.PlayerCharacter().IsZombie;
-			ExtendedButtonsEnabled(extstatus && !_zombieActivated);
+			ExtendedButtonsEnabled(!GameSingleton.Instance.PlayerCharacter().IsZombie && !_zombieActivated);
 		}
 
 		/// <summary>

@@ -106,7 +106,7 @@ namespace UI
 				if (_newRecordAchieved)
 				{
 					if (PlayerPrefs.GetInt("MUSIC_ENABLED") == 1)
-                        MusicCtrl.Instance.SetVolume(0.4f, false, 1);
+                        MusicCtrl.Instance.SetVolume(GameSingleton.MUSIC_VOLUME, false, GameSingleton.MUSIC_FADE_LERP);
 				}
 			}
 		}
@@ -148,7 +148,7 @@ namespace UI
 			// The label for the advertisement reward is fixed at +5.
 			for (int i = 0; i < _advertisementsRewardTexts.Count; i++)
 			{
-				_advertisementsRewardTexts[i].text = "+" + 5;
+				_advertisementsRewardTexts[i].text = "+" + GameSingleton.ADD_REWARD_VALUE;
 			}
         }
 		
@@ -184,7 +184,7 @@ namespace UI
         {
         }
         
-        private void facebokDialogCompleted()
+        private void facebookDialogCompleted()
         {
         }
 
@@ -256,7 +256,7 @@ namespace UI
 			GameSingleton.Instance.FacebookPostPerformed = true;
             // A new-record share pays 9 coins and a normal share pays 5, matching the labels set
             // in ShowResultBroadcasted.
-            MessengerGlobal<int,string>.Broadcast("COINS_INCREMENT", _newRecordAchieved ? 9 : 5, "CoinsUsed");
+            MessengerGlobal<int,string>.Broadcast("COINS_INCREMENT", _newRecordAchieved ? GameSingleton.FB_NEW_RECORD_REWARD_VALUE : GameSingleton.FB_RESULT_REWARD_VALUE, "CoinsUsed");
 		}
 
 
@@ -268,8 +268,8 @@ namespace UI
                 _fbLoginRequested = true;
             // Random.Range with int arguments excludes the upper bound, so the image index is 0 to
             // 9.
-            int num = Random.Range(0, 10);
-            string wallpaper = "http://www.studio.example/Projects/Oblanix/HomePage/Resources/Wallpaper_" + num + "_small.png";
+            int wallpaperIndex = Random.Range(0, 10);
+            string wallpaper = "http://www.studio.example/Projects/Oblanix/HomePage/Resources/Wallpaper_" + wallpaperIndex + "_small.png";
             
             Dictionary<string,object> dict = new Dictionary<string,object>();
             dict.Add( "link", "http://www.studio.example/games/trixer/");
@@ -285,8 +285,8 @@ namespace UI
         {
             if (!GameFacebook.Get().LoggedIn)
                 _fbLoginRequested = true;
-            int num = Random.Range(0, 10);
-            string wallpaper = "http://www.studio.example/Projects/Oblanix/HomePage/Resources/Wallpaper_NewRecord_" + num + "_small.png";
+            int wallpaperIndex = Random.Range(0, 10);
+            string wallpaper = "http://www.studio.example/Projects/Oblanix/HomePage/Resources/Wallpaper_NewRecord_" + wallpaperIndex + "_small.png";
             
             Dictionary<string,object> dict = new Dictionary<string,object>();
             dict.Add( "link", "http://www.studio.example/games/trixer/");
@@ -325,8 +325,8 @@ namespace UI
 			{
 				// The reward is the record divided by 5, rounded up; a record of 23 gives 5 coins
 				// and a record of 20 gives 4.
-				_coinsRewardForAdd = newRecordScore / 5;
-				if (newRecordScore % 5 != 0)
+				_coinsRewardForAdd = newRecordScore / GameSingleton.NEW_RECORD_COINS_DIVISOR;
+				if (newRecordScore % GameSingleton.NEW_RECORD_COINS_DIVISOR != 0)
 				{
 					_coinsRewardForAdd++;
 				}
@@ -338,14 +338,14 @@ namespace UI
                 _recordDistanceCounter.SetValue(0, true, false);
 				for (int i = 0; i < _facebookRewardTexts.Count; i++)
 				{
-					_facebookRewardTexts[i].text = "+" + 9;
+					_facebookRewardTexts[i].text = "+" + GameSingleton.FB_NEW_RECORD_REWARD_VALUE;
 				}
 			}
 			else
 			{
 				for (int i = 0; i < _facebookRewardTexts.Count; i++)
 				{
-					_facebookRewardTexts[i].text = "+" + 5;
+					_facebookRewardTexts[i].text = "+" + GameSingleton.FB_RESULT_REWARD_VALUE;
 				}
 				_sc3dBtnCtrl.ShowIfAvailable (0.2f);
 			}
@@ -362,11 +362,11 @@ namespace UI
 
 			// Real time is used so the cooldown keeps running while the game is paused;
 			// FacebookPostPerformed hides both buttons once any share has been made.
-			bool timeElapsedAfterLastFBShare = Time.realtimeSinceStartup - GameSingleton.Instance.LastFBRewardTime > 60 * 2; // every 2 minutes you can receive 5 coins bonus for fb share
+			bool timeElapsedAfterLastFBShare = Time.realtimeSinceStartup - GameSingleton.Instance.LastFBRewardTime > GameSingleton.FB_REWARD_TIME_LOCK; // every 2 minutes you can receive 5 coins bonus for fb share
 			bool postVisible = ! GameSingleton.Instance.FacebookPostPerformed && timeElapsedAfterLastFBShare;
 			_facebookPostGameButton.gameObject.SetActive(postVisible);
 			_facebookPostGameButton.interactable = postVisible;
-            timeElapsedAfterLastFBShare = Time.realtimeSinceStartup - GameSingleton.Instance.LastFBNewRecordRewardTime > 60 * 3; // every 3 minutes you can receive 9 coins bonus for fb newrecord share
+            timeElapsedAfterLastFBShare = Time.realtimeSinceStartup - GameSingleton.Instance.LastFBNewRecordRewardTime > GameSingleton.FB_NEW_RECORD_REWARD_TIME_LOCK; // every 3 minutes you can receive 9 coins bonus for fb newrecord share
             postVisible = ! GameSingleton.Instance.FacebookPostPerformed && timeElapsedAfterLastFBShare;
             _facebookPostRecordButton.gameObject.SetActive(postVisible);
             _facebookPostRecordButton.interactable = postVisible;
@@ -382,7 +382,7 @@ namespace UI
 			SfxCtrl.Play("Trumpet_drums");
 			yield return new WaitForSeconds(2f);
 			// This puts the volume back to the level that RestartTest also restores.
-			MusicCtrl.Instance.SetVolume(0.4f, false, 1);
+			MusicCtrl.Instance.SetVolume(GameSingleton.MUSIC_VOLUME, false, GameSingleton.MUSIC_FADE_LERP);
 		}
 
         private IEnumerator StartNewRecordCoroutine()

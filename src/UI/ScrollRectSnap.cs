@@ -135,7 +135,7 @@ namespace UI
             Transform nextTransform = FindNearest(currentTransform, ref nextIndex, ref scrollRecordObj);
 
             float nodeDistance = Vector3.Distance(currentTransform.position, nextTransform.position) * 0.5f;
-            float distance = Vector3.Distance(transform.position, currentTransform.transform.position);
+            float distance = Vector3.Distance(transform.position, currentTransform.position);
 
             if (distance > nodeDistance)
             {
@@ -166,28 +166,26 @@ namespace UI
         public Transform FindNearest(Transform exception, ref int index, ref GameObject scrollRecordObj)
         {
             float minDistance = float.MaxValue;
-            // This local shadows the component's transform, so base.transform is used below for
-            // this object's position.
-            Transform transform = null;
+            Transform nearest = null;
 
-            Transform tmpTransform = null;
+            Transform child = null;
 
             for (int i = 0; i < _content.transform.childCount; ++i)
             {
-                tmpTransform = _content.transform.GetChild(i);
+                child = _content.transform.GetChild(i);
 
-                float distance = Vector3.Distance(tmpTransform.position, base.transform.position);
-                if (distance < minDistance && tmpTransform.transform != exception)
+                float distance = Vector3.Distance(child.position, transform.position);
+                if (distance < minDistance && child != exception)
                 {
                     minDistance = distance;
                     index = i;
 
-                    transform = _content.transform.GetChild(i);
+                    nearest = _content.transform.GetChild(i);
                     scrollRecordObj = _content.transform.GetChild(i).gameObject;
                 }
             }
 
-            return transform;
+            return nearest;
         }
 
         private void Start()
@@ -274,9 +272,9 @@ namespace UI
 
         private void OnMovementEnd(Direction dir, bool firstScreen, bool lastScreen)
         {
-            Callback<Direction, bool, bool> tmp = _onMovementEndDelegate as Callback<Direction, bool, bool>;
-            if (tmp != null)
-                tmp(dir, firstScreen, lastScreen);
+            Callback<Direction, bool, bool> callback = _onMovementEndDelegate as Callback<Direction, bool, bool>;
+            if (callback != null)
+                callback(dir, firstScreen, lastScreen);
         }
 
         private void RecomputeTargetPosition(GameObject target)

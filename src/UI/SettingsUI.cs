@@ -42,7 +42,7 @@ namespace UI
             // Drops the volume to silence at once, then fades it up to 0.4 over one second so the
             // music does not start loud.
             Singleton<Audio.MusicCtrl>.Instance.SetVolume(0.0f, true, 0.0f);
-            Singleton<Audio.MusicCtrl>.Instance.SetVolume(0.4f, false, 1.0f);
+            Singleton<Audio.MusicCtrl>.Instance.SetVolume(Common.GameSingleton.MUSIC_VOLUME, false, Common.GameSingleton.MUSIC_FADE_LERP);
 
             Singleton<Audio.MusicCtrl>.Instance.Play();
 

@@ -24,7 +24,7 @@ namespace UI
         {
             base.OnHideEnd();
             // After the first hide this panel no longer exists, so it cannot be shown again.
-            MonoBehaviourExtend.Destroy(gameObject);
+            Destroy(gameObject);
         }
     }
 } // namespace UI

@@ -34,7 +34,7 @@ namespace Entities.Characters
 		
 		protected override IEnumerator DeathCoroutine(int deathType, ColliderData colliderData, Vector3 characterPosition)
 		{
-			if (deathType == 2)
+			if (deathType == DeathType.FLOOR_MISSING)
 			{
 			  MessengerGlobal<bool>.Broadcast("PAUSE_EVENT", true);
 			  MessengerGlobal<UIPanel.PanelType, bool>.Broadcast("UI_HIDE_PANEL", UIPanel.PanelType.INGAME, true);
@@ -43,7 +43,7 @@ namespace Entities.Characters
 			  MessengerGlobal<bool>.Broadcast("PAUSE_EVENT", false);
 			}
 			else
-			if (deathType == 3)
+			if (deathType == DeathType.KILLER)
 			{
 			  PlayDeathParticles(colliderData.Cube.transform.position, characterPosition);
 			  yield return new WaitForSeconds(1.3f);
@@ -51,7 +51,7 @@ namespace Entities.Characters
 			else
 			{
 			  float waitTime = 0;
-			  if (deathType == 1)
+			  if (deathType == DeathType.OUT_OF_SCREEN)
 			  {
 			    waitTime = 0.1f;
 			  }
@@ -75,9 +75,9 @@ namespace Entities.Characters
 		{
 			if(PlayerPrefs.GetInt("BEST_SCORE") > 0)
 			{
-				GameObject obj = GameObject.Find("Common/NewRecord").gameObject;
-				obj.transform.position = transform.position;
-				obj.transform.forward = transform.forward;
+				GameObject newRecordObj = GameObject.Find("Common/NewRecord");
+				newRecordObj.transform.position = transform.position;
+				newRecordObj.transform.forward = transform.forward;
 			}
 		}
 		

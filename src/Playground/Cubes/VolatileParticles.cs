@@ -9,12 +9,12 @@ namespace Playground.Cubes
     /// </summary>
     public class VolatileParticles : MonoBehaviourExtend
     {
-        private void Start() => StartForkCoroutine(this.DestroyCoroutine());
+        private void Start() => StartForkCoroutine(DestroyCoroutine());
 
         private IEnumerator DestroyCoroutine()
         {
-            yield return (object) new WaitForSeconds(2f);
-            Destroy(this.gameObject);
+            yield return new WaitForSeconds(2f);
+            Destroy(gameObject);
         }
     }
 }
