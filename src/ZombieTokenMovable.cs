@@ -25,7 +25,7 @@ public class ZombieTokenMovable : valdetix.MonoBehaviourExtend
         _destinationPos = pos;
 
         StartForkCoroutine(
-            MoveFromUI2WordlCoroutine(lerpFactor, distanceDelta)
+            MoveToDestinationCoroutine(lerpFactor, distanceDelta)
         );
     }
 
@@ -37,7 +37,7 @@ public class ZombieTokenMovable : valdetix.MonoBehaviourExtend
         gameObject.transform.right = valdetix.Sys.Singleton<Common.GameSingleton>.Instance.MainCamera.transform.parent.transform.forward;
     }
 
-    IEnumerator MoveFromUI2WordlCoroutine(float lerpFactor, float distanceDelta)
+    IEnumerator MoveToDestinationCoroutine(float lerpFactor, float distanceDelta)
     {
         // distanceDelta must be at least about half of _movementSpeed (0.2 by default), or a step
         // can jump past the target and the loop may never end.

@@ -37,7 +37,7 @@ namespace UI
             PlayerPrefs.SetInt("MUSIC_ENABLED", 1);
             _needToSavePlayerPrefs = true;
 
-            UpdateAudioButtons();
+            UpdateSettingsButtons();
 
             // Drops the volume to silence at once, then fades it up to 0.4 over one second so the
             // music does not start loud.
@@ -54,7 +54,7 @@ namespace UI
             PlayerPrefs.SetInt("MUSIC_ENABLED", 0);
             _needToSavePlayerPrefs = true;
 
-            UpdateAudioButtons();
+            UpdateSettingsButtons();
             Singleton<Audio.MusicCtrl>.Instance.SetVolume(0.0f, false, 5.0f);
 
             Audio.SfxCtrl.Play("ButtonClick");
@@ -66,8 +66,7 @@ namespace UI
             _needToSavePlayerPrefs = true;
 
             _light.shadows = LightShadows.Soft;
-            // This also refreshes the shadow buttons.
-            UpdateAudioButtons();
+            UpdateSettingsButtons();
 
             Audio.SfxCtrl.Play("ButtonClick");
         }
@@ -78,7 +77,7 @@ namespace UI
             _needToSavePlayerPrefs = true;
 
             _light.shadows = LightShadows.None;
-            UpdateAudioButtons();
+            UpdateSettingsButtons();
 
             Audio.SfxCtrl.Play("ButtonClick");
         }
@@ -88,7 +87,7 @@ namespace UI
             PlayerPrefs.SetInt("SFX_ENABLED", 1);
             _needToSavePlayerPrefs = true;
 
-            UpdateAudioButtons();
+            UpdateSettingsButtons();
 
             Audio.SfxCtrl.Play("ButtonClick");
         }
@@ -101,7 +100,7 @@ namespace UI
             PlayerPrefs.SetInt("SFX_ENABLED", 0);
             _needToSavePlayerPrefs = true;
 
-            UpdateAudioButtons();
+            UpdateSettingsButtons();
         }
 
         public void ProcessContinueButton()
@@ -181,7 +180,7 @@ namespace UI
                 _needToSavePlayerPrefs = true;
             }
 
-            UpdateAudioButtons();
+            UpdateSettingsButtons();
 
             if (_needToSavePlayerPrefs)
             {
@@ -195,7 +194,7 @@ namespace UI
             _restoreBtn.gameObject.SetActive(false);
         }
 
-        private void UpdateAudioButtons()
+        private void UpdateSettingsButtons()
         {
             int music = PlayerPrefs.GetInt("MUSIC_ENABLED");
             int sound = PlayerPrefs.GetInt("SFX_ENABLED");
